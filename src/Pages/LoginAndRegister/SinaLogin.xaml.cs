@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace ZALDATIA.Pages.LoginAndRegister
+{
+    public partial class SinaLogin : BasePage
+    {
+        public SinaLogin()
+        {
+            InitializeComponent();
+            IsFirstPage = true;
+            SetAutoSaveControlList(new Control[] { 
+                this.pivot,this.txtUserName,this.txtPwd }
+                );
+        }
+
+        //页面载入时通知
+        protected override void OnPageLoad(int status, int index)
+        {
+            if (index == 0)
+            {
+                if (status == 1)
+                    index_0_first_load();
+                else if (status == 3)
+                    index_0_reactive_load();
+                else if (status == 2)
+                    index_0_back_load();
+                else
+                    Utils.app_die();
+            }
+            else
+            {
+                Utils.app_die();
+            }
+        }
+
+        protected override void OnBackKeyPress(CancelEventArgs e)
+        {
+            base.OnBackKeyPress(e);
+            //用户退出触发跳转至登录界面
+            string isLogout = GET("isLogout") as string;
+            if (isLogout != null && isLogout == "1")
+            {
+                NavigateTo("/page/Index.xaml?pg=0", null);
+                e.Cancel = true;
+            }
+        }
+        //首次加载
+        private void index_0_first_load()
+        {
+            if (COOKIE("login_type") == "sina")
+            {
+                this.txtUserName.Text = COOKIE("login_name");
+                this.txtPwd.Password = COOKIE("login_pass");
+            }
+            string reset = GET("reset") as string;
+            if (reset != null && reset == "1")
+            {
+                return;
+            }
+        }
+        //返回载入
+        private void index_0_back_load()
+        {
+        }
+        //重新激活状态栏加载
+        private void index_0_reactive_load()
+        {
+        }
+
+        #region 登录数据处理
+        private void btnLogin_Click(object sender, RoutedEventArgs e)
+        {
+            Login();
+        }
+
+        private void Login()
+        {
+            Dictionary<string, object> param = new Dictionary<string, object>();
+            string uName = null;
+            string pass = null;
+
+            #region uName校验
+
+            Checker.Result checkResult = Checker.check(6, this.txtUserName.Text);
+            if (checkResult.ERR_CODE != 200)
+            {
+                ShowMsg("新浪微博帐号" + checkResult.ERR_STR);
+                return;
+            }
+            uName = checkResult.VAL;
+            param["name"] = uName;
+            #endregion
+
+            #region pass校验
+            checkResult = Checker.check(2, this.txtPwd.Password);
+            if (checkResult.ERR_CODE != 200)
+            {
+                ShowMsg("密码" + checkResult.ERR_STR);
+                return;
+            }
+            pass = checkResult.VAL;
+
+            param["pwd"] = pass;
+            #endregion
+
+            //是否自动登录
+            param["auto"] = "1";
+
+            #region 显示登录进程
+
+            Context.ProgressBarText = "正在登录中...";
+            Context.ProgressBarShow = true;
+            this.btnLogin.IsEnabled = false;
+
+            #endregion
+            WebApi.Instance.loginSinaUser(param, on_login);
+        }
+
+        private void on_login(Dictionary<string, object> param)
+        {
+            #region 进度条消失
+            Context.ProgressBarShow = false;
+            this.btnLogin.IsEnabled = true;
+            #endregion
+            string response = param["response"] as string;
+            if (response == "104")
+            {
+                COOKIE("login_type", "sina");
+                COOKIE("login_name", this.txtUserName.Text);
+                COOKIE("login_pass", this.txtPwd.Password);
+                SESSION("clear_index_login_data", "1");// <== 为的是清除登录页的数据
+                Dictionary<string, object> data = param["data"] as Dictionary<string, object>;
+                
+                
+                Dictionary<string, object> dict = new Dictionary<string, object>();
+                dict["sn"] = data["sn"];
+                dict["snKey"] = data["snKey"];
+                dict["ptid"] = this.txtUserName.Text;
+                dict["ptpwd"] = this.txtPwd.Password;
+                dict["type"] = "sina";
+                
+                NavigateTo("/page/LoginAndRegister/ActiveAccount.xaml?" + Utils.build_query_string(dict));
+            }
+            else
+            if (response == "100")
+            {
+                COOKIE("login_type", "sina");
+                COOKIE("login_name", this.txtUserName.Text);
+                COOKIE("login_pass", this.txtPwd.Password);
+                string userId = (param["data"] as Dictionary<string, object>)["userID"] as string;
+                var welcomeShowed=COOKIE(userId);
+                if ( welcomeShowed != "0")
+                {
+                    //显示过后修改显示标志
+                    COOKIE(userId, "1");
+                }
+                SESSION("clear_index_login_data", "1");
+                SESSION("User", param["data"]);
+
+                //checkver
+                check_version();
+                return;
+            }
+            else
+            {
+                CheckLoadedData(param);
+            }
+        }
+
+        /// <summary>
+        /// 检查版本相关
+        /// </summary>
+        private void check_version()
+        {
+            int lastCheckTime = Utils.intval(COOKIE("last_check_version_time"));
+            int currentTimeStamp = Utils.ConvertToUnixTimestamp(DateTime.Now);
+
+            if (lastCheckTime != 0 &&
+                lastCheckTime <= currentTimeStamp &&
+                lastCheckTime >= currentTimeStamp - 24 * 60 * 60)
+            {
+                //直接登录成功
+                this.Context.ProgressBarShow = false;
+                this.btnLogin.IsEnabled = true;
+                this.succ("24小时之内检查过了，不需要检查了");
+                return;
+            }
+
+            Dictionary<string, object> param = new Dictionary<string, object>();
+            param["sessID"] = (SESSION("User") as Dictionary<string, object>)["sessID"];
+            param["autoID"] = (SESSION("User") as Dictionary<string, object>)["autoID"];
+
+            Context.ProgressBarText = "正在检查版本...";
+            WebApi.Instance.checkVersion(param, on_checkversion);
+        }
+
+        private void succ(string comment)
+        {
+            NavigateTo("/page/Main/Index.xaml");
+        }
+
+        private void on_checkversion(Dictionary<string, object> param)
+        {
+            #region 进度条消失
+            Context.ProgressBarShow = false;
+            this.btnLogin.IsEnabled = true;
+            #endregion
+
+            if (param["response"] as string == "100")
+            {
+                COOKIE("last_check_version_time", Utils.ConvertToUnixTimestamp(DateTime.Now).ToString());
+
+                //正常登录
+                this.succ("正常登录");
+            }
+            else if (param["response"] as string == "201")
+            {
+                ShowMsg(param["message"] as string);
+
+                //有新版本
+                this.succ("有新版本");
+            }
+            else if (param["response"] as string == "202")
+            {
+                ShowMsg(param["message"] as string);
+                //有新版本
+            }
+            else
+            {
+                ShowMsg(param["message"] as string);
+            }
+        }
+        #endregion
+
+        #region 各输入框联动
+        private void txtUserName_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (this.txtPwd.Password != string.Empty && this.txtUserName.Text != string.Empty)
+            {
+                this.btnLogin.IsEnabled = true;
+            }
+            else
+            {
+                this.btnLogin.IsEnabled = false;
+            }
+        }
+        #endregion
+    }
+}
