@@ -333,5 +333,9 @@ namespace ZALDATIA.Pages {
                 this.btnLogin.IsEnabled = false;
             }
         }
+
+        private void ChangeBtnState(bool isEnable)
+        { 
+        }
     }
 }
