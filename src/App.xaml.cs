@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using ZALDATIA.Resources;
 using System.Windows.Resources;
 namespace ZALDATIA
 {

@@ -22,6 +22,9 @@ namespace ZALDATIA
         protected const int STATUS_FIRST_LOAD = 1;
         protected const int STATUS_BACK_LOAD = 2;
         protected const int STATUS_REACTIVE_LOAD = 3;
+        protected const int PAGE_LOAD_STATUS_FIRST = STATUS_FIRST_LOAD;
+        protected const int PAGE_LOAD_STATUS_BACK = STATUS_BACK_LOAD;
+        protected const int PAGE_LOAD_STATUS_REACTIVE = STATUS_REACTIVE_LOAD;
         public NavigationContext NavigationContext { get; private set; }
         public BasePage()
         {
@@ -37,7 +40,7 @@ namespace ZALDATIA
         }
 
         private List<object> auto_save_control_list = new List<object>();
-        public void SetApplicationBarButtons(ApplicationBarIconButton[] buttons)
+        public void SetApplicationBarButtons(params ApplicationBarIconButton[] buttons)
         {
             // Rebuilding the buttons is skipped when the same button objects already sit in the
             // same order.
@@ -72,7 +75,7 @@ namespace ZALDATIA
         /// Only Control instances are accepted, since the foreach casts each item. A Pivot in the
         /// list also becomes the page pivot and gets its SelectionChanged handler.
         /// </summary>
-        public void SetAutoSaveControlList(IEnumerable<object> control_list)
+        public void SetAutoSaveControlList(params object[] control_list)
         {
             auto_save_control_list.Clear();
             foreach (Control ctl in control_list)

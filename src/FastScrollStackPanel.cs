@@ -97,7 +97,7 @@ namespace ZALDATIA
 
         public event EventHandler LoadData;
 
-        public void AddChild(FrameworkElement ele)
+        public void AddChild(FrameworkElement ele, object obj = null)
         {
             Children.Add(ele);
         }

@@ -437,7 +437,7 @@ namespace ZALDATIA
 			public void error_handler(int err_code)
 			{
 				Dictionary<string, object> return_param = new Dictionary<string, object>();
-				return_param["response"] = err_code;
+				return_param["response"] = err_code.ToString();
 				Dictionary<string, object> api_err_msg = (Dictionary<string, object>)SystemConfig.getData()["api_err_msg"];
 				return_param["message"] = api_err_msg[err_code.ToString()];
 				if (handler != null && page_counter == Utils.get_page_counter())

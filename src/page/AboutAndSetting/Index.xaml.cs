@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using ZALDATIA.dao;
 using System.Windows.Threading;
 using System.IO.IsolatedStorage;
 using System.Windows.Resources;

@@ -1,6 +1,5 @@
 namespace ZALDATIA.page.AboutAndSetting {
     using System.Windows;
-    using ZALDATIA.Common;
     using System.Windows.Controls;
 
     /// <summary>

@@ -10,8 +10,6 @@ using Microsoft.Phone.Controls;
 
 using System.Device.Location;
 
-using WP_TASKS;
-using NotificationProject2;
 
 namespace ZALDATIA.Pages.LoginAndRegister
 {

@@ -707,7 +707,7 @@ namespace ZALDATIA.Pages.Main {
             // childWindowIsOpen makes the back key leave the app alone while the photo window is
             // up. Navigation is blocked meanwhile.
             childWindowIsOpen = true;
-            NavigationService.CanNavigate = false;
+            ZALDATIA.NavigationService.CanNavigate = false;
             Image imgImg = sender as Image;
             BrowserBigPhotoChildWindow openImgCWindow = new BrowserBigPhotoChildWindow();
             // The image's Tag carries the full-size photo URL.

@@ -13,6 +13,7 @@ namespace ZALDATIA.Pages.Main.Place
 {
     public partial class Search : BasePage
     {
+        enum Index { index_0 = 0 }
         /// <summary>
         /// Sent as the result count for each search request.
         /// </summary>

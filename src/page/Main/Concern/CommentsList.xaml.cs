@@ -8,7 +8,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Phone.Shell;
-using ZALDATIA.Extentions;
 
 namespace ZALDATIA.Pages.Main.Concern
 {
@@ -399,7 +398,7 @@ namespace ZALDATIA.Pages.Main.Concern
         private void imgFeed_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
 
-            NavigationService.CanNavigate = false;
+            ZALDATIA.NavigationService.CanNavigate = false;
             Image img = sender as Image;
             var view = new BrowserBigPhotoChildWindow { Url = img.Tag as string };
             view.Open();
@@ -464,8 +463,8 @@ namespace ZALDATIA.Pages.Main.Concern
             {
                 var img = grid.FindName("imgHead") as Image;
                 var txt = grid.FindName("txtNickName") as TextBlock;
-                NavigationService.SetNavigate(img, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
-                NavigationService.SetNavigate(txt, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(img, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(txt, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
             }
         }
 
@@ -561,8 +560,8 @@ namespace ZALDATIA.Pages.Main.Concern
                         Foreground = new SolidColorBrush(Color.FromArgb(255, 63, 188, 253))
                     };
                     var obj = stackPanelPoi.DataContext as Feed;
-                    NavigationService.SetParam(textBlock, obj.OriginalData);
-                    NavigationService.SetNavigate(textBlock, new Uri(string.Format("/page/Main/Place/Index.xaml?poiID={0}", obj.feedID), UriKind.Relative));
+                    ZALDATIA.NavigationService.SetParam(textBlock, obj.OriginalData);
+                    ZALDATIA.NavigationService.SetNavigate(textBlock, new Uri(string.Format("/page/Main/Place/Index.xaml?poiID={0}", obj.feedID), UriKind.Relative));
                     stackPanelPoi.Children.Add(textBlock);
                     if (obj.flag.ToString() == "0" ||
                 (obj.OriginalData.ContainsKey("secret") && obj.OriginalData["secret"].ToString() == "1"))
@@ -579,8 +578,8 @@ namespace ZALDATIA.Pages.Main.Concern
         {
             if (feed.userID.ToString() == UserId)
             {
-                NavigationService.SetNavigate(this.imgHead, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
-                NavigationService.SetNavigate(this.txtNickName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(this.imgHead, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(this.txtNickName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
             }
         }
     }

@@ -11,7 +11,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Microsoft.Phone.Tasks;
 using System.Windows.Controls.Primitives;
-using ZALDATIA.Helps;
 
 namespace ZALDATIA.Pages.Main.Concern
 {

@@ -545,8 +545,8 @@ namespace ZALDATIA.Pages.Main.Concern
                 var returnName = tempGrid.FindName("txtNickName") as TextBlock;
                 // Both the head image and the nickname get the same target, so tapping either
                 // opens the viewer's own page.
-                this.NavigationService.SetNavigate(returnImg, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
-                this.NavigationService.SetNavigate(returnName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(returnImg, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(returnName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
             }
             else
             {
@@ -678,8 +678,8 @@ namespace ZALDATIA.Pages.Main.Concern
             {
                 var returnImg = tempGrid.FindName("imgHead") as Image;
                 var returnName = tempGrid.FindName("txtNickName") as TextBlock;
-                this.NavigationService.SetNavigate(returnImg, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
-                this.NavigationService.SetNavigate(returnName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(returnImg, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(returnName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
             }
             else
             {
@@ -726,7 +726,7 @@ namespace ZALDATIA.Pages.Main.Concern
         {
             // Navigation is blocked before the photo window opens, so the tap does not also
             // trigger a page change from the row.
-            this.NavigationService.CanNavigate = false;
+            ZALDATIA.NavigationService.CanNavigate = false;
             Image image = sender as Image;
             // The template's Tag holds the large picture address, while Source shows the small
             // one.

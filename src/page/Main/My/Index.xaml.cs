@@ -969,7 +969,7 @@ namespace ZALDATIA.Pages.Main.My
         {
             // Navigation is blocked while the large-photo window is open. The photo URL is the
             // maxPicUrl carried in the image's Tag.
-            NavigationService.CanNavigate = false;
+            ZALDATIA.NavigationService.CanNavigate = false;
             Image img = sender as Image;
             new BrowserBigPhotoChildWindow { Url = img.Tag as string }.Open();
         }

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using WP_TASKS;
 
 namespace ZALDATIA.Pages.Main.Place
 {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using ZALDATIA.Helps;
 
 namespace ZALDATIA.Pages.Main.My
 {

@@ -1,8 +1,6 @@
 namespace ZALDATIA.Pages.Main.Place {
     using System.Windows;
     using System.Windows.Controls;
-    using ZALDATIA.Common;
-    using ZALDATIA.Controls;
 
     /// <summary>
     /// Description for CheckInSuccess.

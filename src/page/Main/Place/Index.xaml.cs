@@ -336,8 +336,8 @@ namespace ZALDATIA.Pages.Main.Place
                 // in Main/Index.
                 if (lord.userID.ToString() == (Utils.session("User") as Dictionary<string, object>)["userID"].ToString())
                 {
-                    imgHead.SetNavigate(new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
-                    txtNickName.SetNavigate(new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                    ZALDATIA.NavigationService.SetNavigate(imgHead, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                    ZALDATIA.NavigationService.SetNavigate(txtNickName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
                 }
                 hasLordGrid.Visibility = Visibility.Visible;
                 noLordGrid.Visibility = Visibility.Collapsed;
@@ -502,7 +502,7 @@ namespace ZALDATIA.Pages.Main.Place
         {
             // Navigation is stopped while the large-photo window is open. The image's Tag holds
             // the URL of the large photo.
-            NavigationService.CanNavigate = false;
+            ZALDATIA.NavigationService.CanNavigate = false;
             var imgFeed = (sender as Image);
             var browserBigPhotoChildWindow = new Pages.Main.Concern.BrowserBigPhotoChildWindow { Url = imgFeed.Tag as string };
             browserBigPhotoChildWindow.Open();

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using ZALDATIA.dao;
-using ZALDATIA.components;
 
 namespace ZALDATIA.Pages.Main.Place
 {
