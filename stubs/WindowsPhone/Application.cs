@@ -15,7 +15,19 @@ namespace System.Windows
         public static Application Current { get; private set; }
 
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
-        public UIElement RootVisual { get; set; }
+        UIElement rootVisual;
+
+        /// <summary>The element the phone shows: setting it puts it (and what is below it) in the shown tree.</summary>
+        public UIElement RootVisual
+        {
+            get { return rootVisual; }
+            set
+            {
+                FrameworkElement.SetLive(rootVisual as FrameworkElement, false);
+                rootVisual = value;
+                FrameworkElement.SetLive(value as FrameworkElement, true);
+            }
+        }
         public IList ApplicationLifetimeObjects { get; } = new ArrayList();
 
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
@@ -27,6 +39,21 @@ namespace System.Windows
             var handler = UnhandledException;
             if (handler != null) handler(this, args);
             return args.Handled;
+        }
+
+        /// <summary>The frame the phone navigates (the first PhoneApplicationFrame the app creates).</summary>
+        internal Microsoft.Phone.Controls.PhoneApplicationFrame Frame;
+
+        /// <summary>Whether the app has ended, and the exception that ended it (null when it closed normally).</summary>
+        internal bool IsTerminated { get; private set; }
+        internal Exception TerminatedBy { get; private set; }
+
+        /// <summary>Ends the app: its queued work and timers are dropped.</summary>
+        internal void Terminate(Exception e)
+        {
+            IsTerminated = true;
+            TerminatedBy = e;
+            System.Windows.Threading.Dispatcher.UI.Reset();
         }
 
         /// <summary>Builds a component from its XAML (the XAML loader sets it).</summary>

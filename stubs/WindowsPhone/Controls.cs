@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
@@ -38,12 +39,35 @@ namespace System.Windows.Controls
             return TemplateRoot == null ? null : TemplateRoot.FindName(childName) as DependencyObject;
         }
 
+        bool templated;
+
+        /// <summary>Once: takes the default style (DefaultStyleKey's, from the app's Themes/generic.xaml), builds the template with this control as templated parent and calls OnApplyTemplate.</summary>
+        internal void ApplyTemplate()
+        {
+            if (templated) return;
+            templated = true;
+            var key = DefaultStyleKey as Type;
+            if (key != null) ApplyStyle(System.Windows.Markup.XamlLoader.DefaultStyle(key));
+            if (Template == null || Template.Build == null) return;
+            TemplateRoot = Template.Build(this) as FrameworkElement;
+            if (TemplateRoot == null) return;
+            TemplateRoot.Parent = this;
+            TemplateRoot.ContextChanged();
+            OnApplyTemplate();
+        }
+
+        internal override IEnumerable<FrameworkElement> TreeChildren
+        {
+            get { return TemplateRoot == null ? base.TreeChildren : base.TreeChildren.Concat(new[] { TemplateRoot }); }
+        }
+
         /// <summary>The control that has the focus.</summary>
         internal static Control Focused;
 
+        /// <summary>Only a control in the shown tree takes the focus.</summary>
         public bool Focus()
         {
-            if (!IsEnabled) return false;
+            if (!IsEnabled || !IsLive) return false;
             if (Focused == this) return true;
             var old = Focused;
             Focused = this;
@@ -92,8 +116,20 @@ namespace System.Windows.Controls
     /// <summary>Shows content in a template; the content's logical parent stays the templated control.</summary>
     public partial class ContentPresenter : FrameworkElement
     {
-        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter), null);
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter),
+            new PropertyMetadata(null, (d, e) =>
+            {
+                // what it presents is shown while it is
+                if (!((ContentPresenter)d).IsLive) return;
+                SetLive(e.OldValue as FrameworkElement, false);
+                SetLive(e.NewValue as FrameworkElement, true);
+            }));
         public object Content { get { return GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
+
+        internal override IEnumerable<FrameworkElement> TreeChildren
+        {
+            get { var c = Content as FrameworkElement; return c == null ? new FrameworkElement[0] : new[] { c }; }
+        }
     }
 
     public partial class UserControl : Control
@@ -266,9 +302,12 @@ namespace System.Windows.Controls
 
     public partial class ItemsControl : Control
     {
-        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl), null);
-        public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl), null);
-        public static readonly DependencyProperty ItemsPanelProperty = DependencyProperty.Register("ItemsPanel", typeof(ItemsPanelTemplate), typeof(ItemsControl), null);
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl),
+            new PropertyMetadata(null, (d, e) => ((ItemsControl)d).Generate()));
+        public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl),
+            new PropertyMetadata(null, (d, e) => ((ItemsControl)d).Generate()));
+        public static readonly DependencyProperty ItemsPanelProperty = DependencyProperty.Register("ItemsPanel", typeof(ItemsPanelTemplate), typeof(ItemsControl),
+            new PropertyMetadata(null, (d, e) => ((ItemsControl)d).NewHost()));
 
         public ItemsControl() { Items = new ItemCollection(this); }
 
@@ -280,21 +319,108 @@ namespace System.Windows.Controls
         /// <summary>After Items gained or lost an item.</summary>
         internal virtual void OnItemsChanged() { }
 
-        internal override IEnumerable<DependencyObject> LogicalChildren { get { return Items.OfType<DependencyObject>(); } }
+        /// <summary>The panel holding the elements made for the ItemsSource items (from ItemsPanel, else a StackPanel).</summary>
+        internal Panel ItemsHost;
+        INotifyCollectionChanged watched;
+
+        internal override IEnumerable<DependencyObject> LogicalChildren
+        {
+            get { var items = Items.OfType<DependencyObject>(); return ItemsHost == null ? items : items.Concat(new[] { ItemsHost }); }
+        }
+
+        void NewHost()
+        {
+            if (ItemsHost == null) return;
+            Adopt(ItemsHost, null);
+            ItemsHost = null;
+            Generate();
+        }
+
+        /// <summary>Makes one element per ItemsSource item again, and follows the source's changes from now on.</summary>
+        internal virtual void Generate()
+        {
+            if (watched != null) watched.CollectionChanged -= SourceChanged;
+            watched = ItemsSource as INotifyCollectionChanged;
+            if (watched != null) watched.CollectionChanged += SourceChanged;
+            if (ItemsHost == null)
+            {
+                if (ItemsSource == null) return;
+                ItemsHost = (ItemsPanel == null || ItemsPanel.Build == null ? null : ItemsPanel.Build(null) as Panel) ?? new StackPanel();
+                Adopt(null, ItemsHost);
+            }
+            ItemsHost.Children.Clear();
+            if (ItemsSource != null)
+                foreach (var item in ItemsSource) ItemsHost.Children.Add(Container(item));
+        }
+
+        void SourceChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Add)
+                for (int i = 0; i < e.NewItems.Count; i++) ItemsHost.Children.Insert(e.NewStartingIndex + i, Container(e.NewItems[i]));
+            else if (e.Action == NotifyCollectionChangedAction.Remove)
+                for (int i = 0; i < e.OldItems.Count; i++) ItemsHost.Children.RemoveAt(e.OldStartingIndex);
+            else Generate();
+        }
+
+        /// <summary>The element shown for an item: the ItemTemplate's content (else the item's text) with the item as DataContext, or the item itself when it is an element.</summary>
+        internal virtual UIElement Container(object item)
+        {
+            if (ItemTemplate == null && item is UIElement) return (UIElement)item;
+            var element = ItemTemplate == null ? new TextBlock { Text = Convert.ToString(item) } : (FrameworkElement)ItemTemplate.LoadContent();
+            element.DataContext = item;
+            return element;
+        }
     }
 
-    public partial class ListBox : Selector { }
+    public partial class ListBox : Selector
+    {
+        /// <summary>Each item sits in a ListBoxItem; tapping it selects the item.</summary>
+        internal override UIElement Container(object item)
+        {
+            var container = new ListBoxItem { Content = base.Container(item) };
+            container.MouseLeftButtonUp += (s, e) => SelectedItem = item;
+            return container;
+        }
+    }
     public partial class ListBoxItem : ContentControl { }
     public partial class Button : ButtonBase { }
     public partial class HyperlinkButton : ButtonBase
     {
         public Uri NavigateUri { get; set; }
+
+        /// <summary>A click navigates the frame the button is in to NavigateUri.</summary>
+        internal override void OnClick()
+        {
+            if (NavigateUri == null) return;
+            for (var p = Parent as FrameworkElement; p != null; p = p.Parent as FrameworkElement)
+                if (p is Frame)
+                {
+                    ((Frame)p).Navigate(NavigateUri);
+                    return;
+                }
+        }
     }
     public partial class CheckBox : ToggleButton { }
 
     public partial class RadioButton : ToggleButton
     {
         public string GroupName { get; set; }
+
+        /// <summary>A click checks this button and unchecks the others of its group (same GroupName, else same parent) in the tree.</summary>
+        internal override void OnClick()
+        {
+            IsChecked = true;
+            FrameworkElement root = this;
+            while (root.Parent is FrameworkElement) root = (FrameworkElement)root.Parent;
+            Uncheck(root);
+        }
+
+        void Uncheck(FrameworkElement e)
+        {
+            var r = e as RadioButton;
+            if (r != null && r != this && r.GroupName == GroupName && (GroupName != null || r.Parent == Parent)) r.IsChecked = false;
+            foreach (var c in e.TreeChildren) Uncheck(c);
+        }
     }
 
     public partial class SelectionChangedEventArgs : RoutedEventArgs
@@ -316,13 +442,23 @@ namespace System.Windows.Controls.Primitives
     public abstract partial class ButtonBase : ContentControl
     {
         public event RoutedEventHandler Click;
-        internal void RaiseClick() { if (Click != null) Click(this, new RoutedEventArgs { OriginalSource = this }); }
+
+        internal void RaiseClick()
+        {
+            OnClick();
+            if (Click != null) Click(this, new RoutedEventArgs { OriginalSource = this });
+        }
+
+        /// <summary>What a click does before Click is raised.</summary>
+        internal virtual void OnClick() { }
     }
 
     public partial class ToggleButton : ButtonBase
     {
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleButton), new PropertyMetadata(false));
         public bool? IsChecked { get { return (bool?)GetValue(IsCheckedProperty); } set { SetValue(IsCheckedProperty, value); } }
+
+        internal override void OnClick() { IsChecked = IsChecked != true; }
     }
 
     public abstract partial class Selector : ItemsControl
@@ -340,6 +476,13 @@ namespace System.Windows.Controls.Primitives
 
         List<object> Source { get { return (ItemsSource ?? Items).Cast<object>().ToList(); } }
 
+        /// <summary>A selected item that is gone from a new ItemsSource is unselected.</summary>
+        internal override void Generate()
+        {
+            base.Generate();
+            if (SelectedItem != null && !Source.Contains(SelectedItem)) SelectedItem = null;
+        }
+
         public event SelectionChangedEventHandler SelectionChanged;
 
         void RaiseSelectionChanged(object removed, object added)
@@ -353,7 +496,8 @@ namespace System.Windows.Controls.Primitives
     {
         public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Popup),
             new PropertyMetadata(null, (d, e) => ((Popup)d).Adopt(e.OldValue, e.NewValue)));
-        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(Popup), null);
+        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(Popup),
+            new PropertyMetadata(false, (d, e) => { var p = (Popup)d; SetLive(p.Child as FrameworkElement, p.ChildrenLive); }));
         public static readonly DependencyProperty VerticalOffsetProperty = DependencyProperty.Register("VerticalOffset", typeof(double), typeof(Popup), null);
 
         public UIElement Child { get { return (UIElement)GetValue(ChildProperty); } set { SetValue(ChildProperty, value); } }
@@ -361,5 +505,8 @@ namespace System.Windows.Controls.Primitives
         public double VerticalOffset { get { return (double)GetValue(VerticalOffsetProperty); } set { SetValue(VerticalOffsetProperty, value); } }
 
         internal override IEnumerable<DependencyObject> LogicalChildren { get { return Child == null ? new DependencyObject[0] : new DependencyObject[] { Child }; } }
+
+        /// <summary>The child is shown only while the popup is open.</summary>
+        internal override bool ChildrenLive { get { return IsLive && IsOpen; } }
     }
 }

@@ -31,6 +31,7 @@ namespace System.Windows.Data
         readonly FrameworkElement target;
         readonly DependencyProperty property;
         INotifyPropertyChanged watched;
+        object source;
 
         internal BindingExpressionBase(FrameworkElement target, DependencyProperty property, Binding binding)
         {
@@ -41,10 +42,15 @@ namespace System.Windows.Data
 
         public Binding ParentBinding { get; private set; }
 
-        /// <summary>Reads the path again and sets the target; refreshed when the source raises PropertyChanged.</summary>
+        internal DependencyProperty Property { get { return property; } }
+
+        /// <summary>True while the binding sets its target (a value set by anyone else replaces the binding).</summary>
+        internal bool Setting;
+
+        /// <summary>Reads the path again and sets the target, converted to the property's type as XAML would; refreshed when the source raises PropertyChanged.</summary>
         internal void Refresh()
         {
-            object source = ParentBinding.Source ?? target.DataContext;
+            source = ParentBinding.Source ?? target.DataContext;
             var notify = source as INotifyPropertyChanged;
             if (notify != watched)
             {
@@ -63,7 +69,24 @@ namespace System.Windows.Data
             }
             if (ParentBinding.Converter != null)
                 value = ParentBinding.Converter.Convert(value, property.PropertyType, ParentBinding.ConverterParameter, CultureInfo.CurrentCulture);
-            target.SetValue(property, value);
+            // a value that does not convert leaves the property at its default, as a failed binding does
+            try { value = System.Windows.Markup.XamlLoader.ConvertValue(value, property.PropertyType); }
+            catch (Exception) { value = property.DefaultValue; }
+            Setting = true;
+            try { target.SetValue(property, value); }
+            finally { Setting = false; }
+        }
+
+        /// <summary>Reads again when the DataContext it reads from is another object now.</summary>
+        internal void ContextChanged()
+        {
+            if (ParentBinding.Source == null && target.DataContext != source) Refresh();
+        }
+
+        internal void Detach()
+        {
+            if (watched != null) watched.PropertyChanged -= SourceChanged;
+            watched = null;
         }
 
         void SourceChanged(object sender, PropertyChangedEventArgs e) { Refresh(); }

@@ -128,7 +128,11 @@ namespace System.Windows
             if (dp.Metadata != null && dp.Metadata.PropertyChangedCallback != null)
                 dp.Metadata.PropertyChangedCallback(this, e);
             OnValueChanged(e);
+            if (ValueChanged != null) ValueChanged(e);
         }
+
+        /// <summary>Raised after any property of this object changed (template bindings follow their control here).</summary>
+        internal Action<DependencyPropertyChangedEventArgs> ValueChanged;
 
         /// <summary>After any property of this object changed (bindings and inheritance hook in here).</summary>
         internal virtual void OnValueChanged(DependencyPropertyChangedEventArgs e) { }

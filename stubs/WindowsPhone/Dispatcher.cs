@@ -1,13 +1,17 @@
 // Stand-in for Silverlight's UI thread (System.Windows.Threading): one work queue and its timers, run by the device.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace System.Windows.Threading
 {
     public sealed partial class DispatcherOperation
     {
-        internal DispatcherOperation(Action work) { Work = work; }
+        internal DispatcherOperation(Action work) { Work = work; App = Application.Current; }
         internal Action Work { get; private set; }
+        /// <summary>The app that queued it (work left over from an ended app is dropped).</summary>
+        internal Application App { get; private set; }
     }
 
     public sealed partial class Dispatcher
@@ -35,12 +39,59 @@ namespace System.Windows.Threading
         {
             lock (Queue) return Queue.TryDequeue(out op);
         }
+
+        /// <summary>Runs the work queued so far and the timers that are due; false when there was nothing to do.</summary>
+        internal bool RunPending()
+        {
+            int n;
+            lock (Queue) n = Queue.Count;
+            bool ran = false;
+            DispatcherOperation op;
+            while (n-- > 0 && TryTake(out op))
+            {
+                ran = true;
+                if (op.App == Application.Current) Run(op.Work);
+            }
+            List<DispatcherTimer> due;
+            lock (Queue) due = Timers.Where(t => t.Due <= DateTime.UtcNow).ToList();
+            foreach (var t in due)
+                if (t.IsEnabled)
+                {
+                    ran = true;
+                    Run(t.RaiseTick);
+                }
+            return ran;
+        }
+
+        /// <summary>Runs UI work; an exception escaping it raises Application.UnhandledException and, unhandled, ends the app.</summary>
+        internal static void Run(Action work)
+        {
+            var app = Application.Current;
+            if (app == null || app.IsTerminated) return;
+            try { work(); }
+            catch (Exception e)
+            {
+                if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+                if (!app.RaiseUnhandledException(e)) app.Terminate(e);
+            }
+        }
+
+        /// <summary>Drops all queued work and timers (the app ended).</summary>
+        internal void Reset()
+        {
+            lock (Queue)
+            {
+                Queue.Clear();
+                foreach (var t in Timers) t.IsEnabled = false;
+                Timers.Clear();
+            }
+        }
     }
 
     public partial class DispatcherTimer
     {
         public TimeSpan Interval { get; set; }
-        public bool IsEnabled { get; private set; }
+        public bool IsEnabled { get; internal set; }
         public event EventHandler Tick;
 
         /// <summary>When the next tick is due (set by Start, moved on by each tick).</summary>

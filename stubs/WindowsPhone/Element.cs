@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's element tree (System.Windows.UIElement/FrameworkElement and their value types).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
@@ -79,7 +80,8 @@ namespace System.Windows
         public static readonly DependencyProperty MarginProperty = DependencyProperty.Register("Margin", typeof(Thickness), typeof(FrameworkElement), null);
         public static readonly DependencyProperty HorizontalAlignmentProperty = DependencyProperty.Register("HorizontalAlignment", typeof(HorizontalAlignment), typeof(FrameworkElement), new PropertyMetadata(HorizontalAlignment.Stretch));
         public static readonly DependencyProperty VerticalAlignmentProperty = DependencyProperty.Register("VerticalAlignment", typeof(VerticalAlignment), typeof(FrameworkElement), new PropertyMetadata(VerticalAlignment.Stretch));
-        public static readonly DependencyProperty StyleProperty = DependencyProperty.Register("Style", typeof(Style), typeof(FrameworkElement), null);
+        public static readonly DependencyProperty StyleProperty = DependencyProperty.Register("Style", typeof(Style), typeof(FrameworkElement),
+            new PropertyMetadata(null, (d, e) => ((FrameworkElement)d).ApplyStyle((Style)e.NewValue)));
 
         static FrameworkElement() { DataContextProperty.Inherits = true; }
 
@@ -134,11 +136,93 @@ namespace System.Windows
             return null;
         }
 
+        /// <summary>The bindings set on this element's properties.</summary>
+        internal List<BindingExpressionBase> Bindings;
+
         public BindingExpressionBase SetBinding(DependencyProperty dp, Binding binding)
         {
             var expression = new BindingExpressionBase(this, dp, binding);
+            if (Bindings == null) Bindings = new List<BindingExpressionBase>();
+            Unbind(dp);
+            Bindings.Add(expression);
             expression.Refresh();
             return expression;
+        }
+
+        void Unbind(DependencyProperty dp)
+        {
+            foreach (var b in Bindings.Where(b => b.Property == dp).ToList())
+            {
+                b.Detach();
+                Bindings.Remove(b);
+            }
+        }
+
+        /// <summary>A new DataContext reaches the bindings here and below; a value set here by anyone but its binding replaces the binding.</summary>
+        internal override void OnValueChanged(DependencyPropertyChangedEventArgs e)
+        {
+            if (e.Property == DataContextProperty) ContextChanged();
+            else if (Bindings != null && !Bindings.Any(b => b.Property == e.Property && b.Setting)) Unbind(e.Property);
+        }
+
+        /// <summary>After the DataContext this element sees may have changed: its bindings and those below read again.</summary>
+        internal void ContextChanged()
+        {
+            if (Bindings != null)
+                foreach (var b in Bindings.ToList()) b.ContextChanged();
+            foreach (var c in TreeChildren)
+                if (!c.HasLocalValue(DataContextProperty)) c.ContextChanged();
+        }
+
+        /// <summary>Sets the style's values on the properties that have no value set here.</summary>
+        internal void ApplyStyle(Style style)
+        {
+            if (style == null) return;
+            foreach (var setter in style.Setters)
+                if (!HasLocalValue(setter.Property)) SetValue(setter.Property, setter.Value);
+        }
+
+        /// <summary>The elements below this one in the tree the phone shows (logical children, template, presented content).</summary>
+        internal virtual IEnumerable<FrameworkElement> TreeChildren { get { return LogicalChildren.OfType<FrameworkElement>(); } }
+
+        /// <summary>Whether the element is in the tree the phone shows (under the root visual).</summary>
+        internal bool IsLive;
+        bool loaded, loadQueued;
+
+        /// <summary>Whether elements placed here are shown with it (a closed popup keeps its child out).</summary>
+        internal virtual bool ChildrenLive { get { return IsLive; } }
+
+        /// <summary>
+        /// Puts the element and what is below it into the shown tree, or takes them out. Going in, templates not yet
+        /// applied are applied at once and Loaded follows from the UI queue (after the work that added it, e.g. a navigation's
+        /// OnNavigatedTo and Navigated); going out, Unloaded is raised at once on elements that were loaded.
+        /// </summary>
+        internal static void SetLive(FrameworkElement e, bool live)
+        {
+            if (e == null || e.IsLive == live) return;
+            e.IsLive = live;
+            if (live)
+            {
+                var control = e as Control;
+                if (control != null) control.ApplyTemplate();
+                if (!e.loadQueued)
+                {
+                    e.loadQueued = true;
+                    System.Windows.Threading.Dispatcher.UI.BeginInvoke(() =>
+                    {
+                        e.loadQueued = false;
+                        if (!e.IsLive || e.loaded) return;
+                        e.loaded = true;
+                        e.RaiseLoaded();
+                    });
+                }
+            }
+            else if (e.loaded)
+            {
+                e.loaded = false;
+                e.RaiseUnloaded();
+            }
+            foreach (var c in e.TreeChildren.ToList()) SetLive(c, live && e.ChildrenLive);
         }
 
         public virtual void OnApplyTemplate() { }
@@ -163,9 +247,21 @@ namespace System.Windows
         internal void Adopt(object oldChild, object newChild)
         {
             var o = oldChild as FrameworkElement;
-            if (o != null && o.Parent == this) o.Parent = null;
+            if (o != null && o.Parent == this)
+            {
+                o.Parent = null;
+                SetLive(o, false);
+            }
             var n = newChild as FrameworkElement;
-            if (n != null) n.Parent = this;
+            if (n != null)
+            {
+                n.Parent = this;
+                n.ContextChanged();
+                // a control joining a tree gets its template (also before the tree is shown)
+                var control = n as Control;
+                if (control != null) control.ApplyTemplate();
+                SetLive(n, ChildrenLive);
+            }
         }
     }
 
@@ -278,13 +374,13 @@ namespace System.Windows
 
     public abstract partial class FrameworkTemplate : DependencyObject
     {
-        /// <summary>Builds one instance of the template's content (the XAML loader sets it).</summary>
-        internal Func<DependencyObject> Build;
+        /// <summary>Builds one instance of the template's content for a templated parent (or null); the XAML loader sets it.</summary>
+        internal Func<DependencyObject, DependencyObject> Build;
     }
 
     public partial class DataTemplate : FrameworkTemplate
     {
-        public DependencyObject LoadContent() { return Build == null ? null : Build(); }
+        public DependencyObject LoadContent() { return Build == null ? null : Build(null); }
     }
 
     public sealed partial class Style : DependencyObject

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Navigation;
 using System.Xml.Linq;
+using Microsoft.Phone.Controls;
 
 namespace System.Windows.Controls
 {
@@ -13,8 +14,16 @@ namespace System.Windows.Controls
 
         internal NavigationService NavigationService { get; private set; }
 
-        /// <summary>The earlier pages, newest on top, each with the URI it was reached by.</summary>
-        internal readonly Stack<KeyValuePair<Uri, object>> BackStack = new Stack<KeyValuePair<Uri, object>>();
+        /// <summary>A page the frame showed: the URI it was reached by, the instance (null once tombstoned) and its State.</summary>
+        internal sealed class JournalEntry
+        {
+            internal Uri Source;
+            internal object Page;
+            internal IDictionary<string, object> State;
+        }
+
+        /// <summary>The earlier pages, newest on top.</summary>
+        internal readonly Stack<JournalEntry> BackStack = new Stack<JournalEntry>();
         internal Uri CurrentSource { get; private set; }
         Action pending;
 
@@ -35,7 +44,7 @@ namespace System.Windows.Controls
         {
             if (!CanGoBack) throw new InvalidOperationException("Cannot go back.");
             var entry = BackStack.Peek();
-            Schedule(() => Run(entry.Key, entry.Value, NavigationMode.Back));
+            Schedule(() => Run(entry.Source, entry, NavigationMode.Back));
         }
 
         void Schedule(Action navigation)
@@ -45,11 +54,12 @@ namespace System.Windows.Controls
             if (!queued) Dispatcher.BeginInvoke(() => { var run = pending; pending = null; run(); });
         }
 
-        void Run(Uri uri, object page, NavigationMode mode)
+        void Run(Uri uri, JournalEntry entry, NavigationMode mode)
         {
             var navigating = new NavigatingCancelEventArgs(uri, mode);
             if (Navigating != null) Navigating(this, navigating);
             if (navigating.Cancel) return;
+            object page = entry == null ? null : entry.Page;
             if (page == null)
             {
                 try { page = CreatePage(uri); }
@@ -60,12 +70,15 @@ namespace System.Windows.Controls
                     if (!failed.Handled) throw;
                     return;
                 }
+                // a page rebuilt after tombstoning gets back its State
+                var phonePage = page as PhoneApplicationPage;
+                if (entry != null && phonePage != null) phonePage.State = entry.State;
             }
             var e = new NavigationEventArgs(page, uri, mode);
             var old = Content as Page;
             if (old != null) old.NavigatedFrom(e);
-            if (mode == NavigationMode.Back) BackStack.Pop();
-            else if (Content != null) BackStack.Push(new KeyValuePair<Uri, object>(CurrentSource, Content));
+            if (BackStack.Count > 0 && BackStack.Peek() == entry) BackStack.Pop();
+            else if (Content != null && mode != NavigationMode.Back) BackStack.Push(Entry(CurrentSource, Content));
             CurrentSource = uri;
             var p = page as Page;
             if (p != null)
@@ -76,6 +89,29 @@ namespace System.Windows.Controls
             Content = page;
             if (p != null) p.NavigatedTo(e);
             if (Navigated != null) Navigated(this, e);
+        }
+
+        static JournalEntry Entry(Uri source, object page)
+        {
+            var phonePage = page as PhoneApplicationPage;
+            return new JournalEntry { Source = source, Page = page, State = phonePage == null ? null : phonePage.State };
+        }
+
+        /// <summary>The back stack (oldest first) and then the current page, without their instances (tombstoning).</summary>
+        internal List<JournalEntry> Journal()
+        {
+            var all = BackStack.Reverse().Select(x => Entry(x.Source, x.Page)).ToList();
+            if (Content != null) all.Add(Entry(CurrentSource, Content));
+            foreach (var x in all) x.Page = null;
+            return all;
+        }
+
+        /// <summary>After tombstoning: takes the journal back and rebuilds its last page from its URI and State.</summary>
+        internal void Restore(List<JournalEntry> journal)
+        {
+            var current = journal[journal.Count - 1];
+            foreach (var x in journal.Take(journal.Count - 1)) BackStack.Push(x);
+            Schedule(() => Run(current.Source, current, NavigationMode.Back));
         }
 
         /// <summary>A new instance of the class that the x:Class of the app's XAML at the URI's path names.</summary>
@@ -98,5 +134,13 @@ namespace System.Windows.Controls
 
 namespace Microsoft.Phone.Controls
 {
-    public partial class PhoneApplicationFrame : System.Windows.Controls.Frame { }
+    public partial class PhoneApplicationFrame : System.Windows.Controls.Frame
+    {
+        /// <summary>The app's first frame is the one the phone navigates.</summary>
+        public PhoneApplicationFrame()
+        {
+            var app = System.Windows.Application.Current;
+            if (app != null && app.Frame == null) app.Frame = this;
+        }
+    }
 }

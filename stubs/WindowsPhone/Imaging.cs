@@ -28,7 +28,48 @@ namespace System.Windows.Media.Imaging
         public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
 
-        public Uri UriSource { get; set; }
+        Uri uriSource;
+
+        /// <summary>Setting it loads the picture: a web address is downloaded, any other is the app's resource.</summary>
+        public Uri UriSource
+        {
+            get { return uriSource; }
+            set { uriSource = value; if (value != null) Load(value); }
+        }
+
+        // the outcome is raised later on the UI thread, as the phone does
+        void Load(Uri uri)
+        {
+            var ui = Dispatcher;
+            if (uri.IsAbsoluteUri && uri.Scheme.StartsWith("http"))
+            {
+                System.Threading.Tasks.Task.Run(async () =>
+                {
+                    byte[] data = null;
+                    Exception error = null;
+                    try { using (var client = new System.Net.Http.HttpClient()) data = await client.GetByteArrayAsync(uri); }
+                    catch (Exception e) { error = e; }
+                    ui.BeginInvoke(() => Opened(data == null ? null : new MemoryStream(data), error));
+                });
+                return;
+            }
+            var info = Application.GetResourceStream(uri);
+            ui.BeginInvoke(() => Opened(info == null ? null : info.Stream, null));
+        }
+
+        void Opened(Stream stream, Exception error)
+        {
+            if (stream != null)
+                try { SetSource(stream); }
+                catch (Exception e) { error = e; }
+            if (Bitmap == null)
+            {
+                if (ImageFailed != null) ImageFailed(this, new ExceptionRoutedEventArgs(error ?? new Exception("AG_E_NETWORK_ERROR")) { OriginalSource = this });
+                return;
+            }
+            if (DownloadProgress != null) DownloadProgress(this, new DownloadProgressEventArgs(100));
+            if (ImageOpened != null) ImageOpened(this, new RoutedEventArgs { OriginalSource = this });
+        }
 
         public event EventHandler<DownloadProgressEventArgs> DownloadProgress;
         public event EventHandler<RoutedEventArgs> ImageOpened;

@@ -1,6 +1,20 @@
 // Stand-in for Silverlight's System.Windows.Input (keys, mouse, manipulation, input scope).
 using System;
 using System.Collections.Generic;
+using System.Windows.Input;
+
+namespace System.Windows
+{
+    public partial class UIElement
+    {
+        // a person's touch and keys, raised by the device
+        internal void RaiseMouseLeftButtonDown(MouseButtonEventArgs e) { if (MouseLeftButtonDown != null) MouseLeftButtonDown(this, e); }
+        internal void RaiseMouseLeftButtonUp(MouseButtonEventArgs e) { if (MouseLeftButtonUp != null) MouseLeftButtonUp(this, e); }
+        internal void RaiseManipulationStarted(ManipulationStartedEventArgs e) { if (ManipulationStarted != null) ManipulationStarted(this, e); }
+        internal void RaiseManipulationCompleted(ManipulationCompletedEventArgs e) { if (ManipulationCompleted != null) ManipulationCompleted(this, e); }
+        internal void RaiseKeyUp(KeyEventArgs e) { if (KeyUp != null) KeyUp(this, e); }
+    }
+}
 
 namespace System.Windows.Input
 {

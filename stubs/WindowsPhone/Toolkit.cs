@@ -54,6 +54,18 @@ namespace Microsoft.Phone.Controls
     {
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleSwitch), new PropertyMetadata(false));
         public bool? IsChecked { get { return (bool?)GetValue(IsCheckedProperty); } set { SetValue(IsCheckedProperty, value); } }
+
+        /// <summary>A tap switches it over, then Click is raised.</summary>
+        public ToggleSwitch()
+        {
+            MouseLeftButtonUp += (s, e) =>
+            {
+                IsChecked = IsChecked != true;
+                if (Click != null) Click(this, new RoutedEventArgs { OriginalSource = this });
+            };
+        }
+
+        public event EventHandler<RoutedEventArgs> Click;
     }
 
     public partial class WrapPanel : Panel { }

@@ -10,7 +10,7 @@ namespace ZALDATIA.Tests
         public void Missing_required_field_ends_the_app()
         {
             var param = new Dictionary<string, object> { { "name", "a@b.com" } };
-            Assert.Throws<ExitException>(() => new WebApi().loginSiteUser(param, null));
+            Assert.Throws<ExitException>(() => WebApi.Instance.loginSiteUser(param, null));
         }
     }
 }
