@@ -39,13 +39,12 @@ namespace ZALDATIA
         }
 
         /// <summary>
-        /// The getter reads the inner box, while the setter only sets the dependency property and
-        /// never reaches the inner box.
+        /// The getter reads the inner box; the setter sets the dependency property and the inner box.
         /// </summary>
         public string Password
         {
             get { return passwordBox.Password; }
-            set { SetValue(PasswordProperty, value); }
+            set { SetValue(PasswordProperty, value); passwordBox.Password = value; }
         }
 
 
