@@ -1,0 +1,57 @@
+using System;
+using System.IO.IsolatedStorage;
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Phone.Testing;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZALDATIA.Tests
+{
+    /// <summary>
+    /// A job test: the server stand-in in-process on a free port with empty state, the app pointed at it with no
+    /// cookies and no session left from another test, and the device that launches and drives the app.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        protected readonly Device Phone = new Device();
+        readonly WebApplication server;
+
+        protected AppTest()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            server = ZALDATIA.Server.Program.Start("http://127.0.0.1:" + port);
+            SystemConfig.data["service_url"] = "127.0.0.1:" + port;
+            var store = IsolatedStorageFile.GetUserStoreForApplication();
+            if (store.FileExists("cookie")) store.DeleteFile("cookie");
+            Utils.session("User", null);
+        }
+
+        protected void Launch()
+        {
+            Phone.Launch(typeof(App).Assembly);
+        }
+
+        /// <summary>Runs the app until the page of that type is shown.</summary>
+        protected void WaitFor(Type page)
+        {
+            Assert.True(Phone.RunUntil(() => Phone.CurrentPage != null && Phone.CurrentPage.GetType() == page), Phone.Screen());
+        }
+
+        /// <summary>Runs the app until the screen shows the text.</summary>
+        protected void WaitFor(string text)
+        {
+            Assert.True(Phone.RunUntil(() => Phone.Shows(text)), Phone.Screen());
+        }
+
+        public void Dispose()
+        {
+            server.StopAsync().Wait();
+        }
+    }
+}
