@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net;
 using System.Net.Sockets;
@@ -16,6 +17,13 @@ namespace ZALDATIA.Tests
     /// </summary>
     public abstract class AppTest : IDisposable
     {
+        /// <summary>The app's isolated storage (cookies, logs) of this test run lives in a folder of its own.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void OwnStorage()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "zaldatia-tests-" + Environment.ProcessId));
+        }
+
         protected readonly Device Phone = new Device();
         readonly WebApplication server;
 
