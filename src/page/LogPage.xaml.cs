@@ -27,7 +27,7 @@ namespace ZALDATIA.page
                 foler.CreateDirectory("log");
             // Newest entries come first only when GetFileNames returns names in ascending order,
             // since the list is just reversed.
-            var ls = foler.GetFileNames("log//*.*").ToList<string>();
+            var ls = foler.GetFileNames("log/*.*").ToList<string>();
             ls.Reverse();
             listBox.ItemsSource = ls;
             

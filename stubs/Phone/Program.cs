@@ -11,7 +11,8 @@ namespace Phone
     public static class Program
     {
         const string Help = "tap NAME|TEXT, type NAME TEXT, enter NAME, back, pivot N, appbar N|TEXT, menu N|TEXT, answer ok|cancel, "
-            + "photo FILE|cancel, gps LAT LNG, location on|off, deactivate, activate, wait SECONDS, scroll [NAME], show, quit";
+            + "photo FILE|cancel, pinch NAME RATIO, drag NAME DX DY, doubletap NAME, gps LAT LNG, location on|off, "
+            + "deactivate, activate, wait SECONDS, scroll [NAME], show, quit";
 
         static readonly BlockingCollection<string> input = new BlockingCollection<string>();
         static readonly Device device = new Device();
@@ -86,6 +87,15 @@ namespace Phone
                     break;
                 case "answer": answer = rest; break;
                 case "photo": device.Photo(rest == "cancel" ? null : rest); break;
+                case "pinch":
+                    string[] p = rest.Split(' ');
+                    device.Pinch(p[0], double.Parse(p[1], CultureInfo.InvariantCulture));
+                    break;
+                case "drag":
+                    string[] d = rest.Split(' ');
+                    device.Drag(d[0], double.Parse(d[1], CultureInfo.InvariantCulture), double.Parse(d[2], CultureInfo.InvariantCulture));
+                    break;
+                case "doubletap": device.DoubleTap(rest); break;
                 case "gps":
                     string[] g = rest.Split(' ');
                     device.Gps(double.Parse(g[0], CultureInfo.InvariantCulture), double.Parse(g[1], CultureInfo.InvariantCulture));

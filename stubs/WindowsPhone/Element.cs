@@ -63,8 +63,8 @@ namespace System.Windows
         internal virtual Size MeasureCore(Size availableSize) { return new Size(); }
         internal virtual Size ArrangeCore(Size finalSize) { return finalSize; }
 
-        /// <summary>Without a layout engine every element sits at the origin, so this is the identity.</summary>
-        public GeneralTransform TransformToVisual(UIElement visual) { return new CompositeTransform(); }
+        /// <summary>Without a layout engine every element's box sits at the origin, so only the render transforms count: this one's, then back through visual's.</summary>
+        public GeneralTransform TransformToVisual(UIElement visual) { return new VisualTransform(RenderTransform as CompositeTransform, visual.RenderTransform as CompositeTransform); }
     }
 
     public partial class FrameworkElement : UIElement

@@ -79,4 +79,20 @@ namespace System.Windows.Media
             return new Point(point.X * m[0] + point.Y * m[2] + m[4], point.X * m[1] + point.Y * m[3] + m[5]);
         }
     }
+
+    /// <summary>A point of one element in another's coordinates: through the first's render transform, then back through the second's.</summary>
+    internal sealed class VisualTransform : GeneralTransform
+    {
+        readonly CompositeTransform from, to;
+        internal VisualTransform(CompositeTransform from, CompositeTransform to) { this.from = from; this.to = to; }
+
+        public override Point Transform(Point point)
+        {
+            if (from != null) point = from.Transform(point);
+            if (to == null) return point;
+            var m = to.Matrix();
+            double x = point.X - m[4], y = point.Y - m[5], det = m[0] * m[3] - m[1] * m[2];
+            return new Point((x * m[3] - y * m[2]) / det, (y * m[0] - x * m[1]) / det);
+        }
+    }
 }

@@ -409,6 +409,25 @@ namespace Microsoft.Phone.Testing
             return box;
         }
 
+        /// <summary>Pinches an element found by name: two fingers move apart (ratio above 1, zoom in) or together.</summary>
+        public void Pinch(string name, double ratio) { Gesture(name, (l, e) => l.Pinch(e, ratio)); }
+
+        /// <summary>Drags an element found by name by (dx, dy).</summary>
+        public void Drag(string name, double dx, double dy) { Gesture(name, (l, e) => l.Drag(e, dx, dy)); }
+
+        /// <summary>Double-taps an element found by name.</summary>
+        public void DoubleTap(string name) { Gesture(name, (l, e) => l.RaiseDoubleTap(e)); }
+
+        // the gesture goes to the element's gesture listener
+        void Gesture(string name, Action<GestureListener, DependencyObject> gesture)
+        {
+            Flush();
+            var path = Find(name);
+            if (path == null) throw new InvalidOperationException("Nothing called \"" + name + "\" on the screen.\n" + Screen());
+            var element = path[path.Count - 1];
+            Dispatcher.Run(() => gesture(GestureService.GetGestureListener(element), element));
+        }
+
         /// <summary>Swipes the pivot on the screen to its item at index.</summary>
         public void Pivot(int index)
         {
@@ -425,8 +444,9 @@ namespace Microsoft.Phone.Testing
             var bar = Bar();
             if (bar == null || index >= bar.Buttons.Count) throw new InvalidOperationException("No app bar button " + index + ".\n" + Screen());
             var button = bar.Buttons[index] as ApplicationBarIconButton;
-            if (button.IsEnabled) Dispatcher.Run(button.RaiseClick);
-            return button.IsEnabled;
+            bool enabled = button.IsEnabled;
+            if (enabled) Dispatcher.Run(button.RaiseClick);
+            return enabled;
         }
 
         /// <summary>Opens the app bar menu and presses its item at index (from 0); false when it is disabled.</summary>
@@ -436,8 +456,9 @@ namespace Microsoft.Phone.Testing
             var bar = Bar();
             if (bar == null || !bar.IsMenuEnabled || index >= bar.MenuItems.Count) throw new InvalidOperationException("No menu item " + index + ".\n" + Screen());
             var item = bar.MenuItems[index] as ApplicationBarMenuItem;
-            if (item.IsEnabled) Dispatcher.Run(item.RaiseClick);
-            return item.IsEnabled;
+            bool enabled = item.IsEnabled;
+            if (enabled) Dispatcher.Run(item.RaiseClick);
+            return enabled;
         }
 
         /// <summary>Scrolls a scroll viewer (by name, else the first one on the screen) to its bottom.</summary>
@@ -495,6 +516,7 @@ namespace Microsoft.Phone.Testing
         static void Paths(DependencyObject d, List<DependencyObject> above, List<List<DependencyObject>> all)
         {
             if (d is UIElement && ((UIElement)d).Visibility == Visibility.Collapsed) return;
+            if (d is Image && ((Image)d).Source == null) return; // an image with no picture shows nothing to touch
             var path = new List<DependencyObject>(above) { d };
             all.Add(path);
             foreach (var c in Tree.Children(d, true)) Paths(c, path, all);
@@ -574,7 +596,7 @@ namespace Microsoft.Phone.Testing
             var toggleSwitch = d as ToggleSwitch;
             if (toggleSwitch != null) return (toggleSwitch.IsChecked == true ? "[on] " : "[off] ") + Text(d);
             if (d is ButtonBase) return "(" + Text(d) + ")";
-            if (d is Image) return "[image]";
+            if (d is Image) return ((Image)d).Source == null ? null : "[image]";
             string text = Text(d);
             return string.IsNullOrEmpty(text) ? null : text;
         }

@@ -94,6 +94,25 @@ namespace Microsoft.Phone.Controls
         public event EventHandler<DragDeltaGestureEventArgs> DragDelta;
         public event EventHandler<DragCompletedGestureEventArgs> DragCompleted;
         public event EventHandler<GestureEventArgs> DoubleTap;
+
+        /// <summary>Two fingers on the element move apart (ratio above 1) or together: the pinch from start to end.</summary>
+        internal void Pinch(object element, double ratio)
+        {
+            if (PinchStarted != null) PinchStarted(element, new PinchStartedGestureEventArgs());
+            var e = new PinchGestureEventArgs { DistanceRatio = ratio };
+            if (PinchDelta != null) PinchDelta(element, e);
+            if (PinchCompleted != null) PinchCompleted(element, e);
+        }
+
+        /// <summary>A finger drags the element by (dx, dy).</summary>
+        internal void Drag(object element, double dx, double dy)
+        {
+            if (DragStarted != null) DragStarted(element, new DragStartedGestureEventArgs());
+            if (DragDelta != null) DragDelta(element, new DragDeltaGestureEventArgs { HorizontalChange = dx, VerticalChange = dy });
+            if (DragCompleted != null) DragCompleted(element, new DragCompletedGestureEventArgs());
+        }
+
+        internal void RaiseDoubleTap(object element) { if (DoubleTap != null) DoubleTap(element, new GestureEventArgs()); }
     }
 
     public static partial class GestureService

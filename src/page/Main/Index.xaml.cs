@@ -221,7 +221,6 @@ namespace ZALDATIA.Pages.Main {
         /// reached with a "canBack" parameter.
         /// </summary>
         protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e) {
-            base.OnBackKeyPress(e);
             if (!childWindowIsOpen) {
                 if (GET("canBack") == null) {
                     Utils.Exit();
@@ -230,6 +229,7 @@ namespace ZALDATIA.Pages.Main {
                  
              
             }
+            base.OnBackKeyPress(e);
         }
 
         /// <summary>
@@ -734,6 +734,8 @@ namespace ZALDATIA.Pages.Main {
             DataTemplate data = this.Resources["template"] as DataTemplate;
             var element = data.LoadContent() as Canvas;
             element.DataContext = poi;
+            ZALDATIA.NavigationService.SetParam(element, poi.OriginalData);
+            ZALDATIA.NavigationService.SetNavigate(element, new Uri("/page/Main/Place/Index.xaml?poiID=" + poi.poiID, UriKind.Relative));
 
             stackPanel.AddChild(element);
         }

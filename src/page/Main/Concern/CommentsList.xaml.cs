@@ -561,7 +561,7 @@ namespace ZALDATIA.Pages.Main.Concern
                     };
                     var obj = stackPanelPoi.DataContext as Feed;
                     ZALDATIA.NavigationService.SetParam(textBlock, obj.OriginalData);
-                    ZALDATIA.NavigationService.SetNavigate(textBlock, new Uri(string.Format("/page/Main/Place/Index.xaml?poiID={0}", obj.feedID), UriKind.Relative));
+                    ZALDATIA.NavigationService.SetNavigate(textBlock, new Uri(string.Format("/page/Main/Place/Index.xaml?poiID={0}", obj.poiID), UriKind.Relative));
                     stackPanelPoi.Children.Add(textBlock);
                     if (obj.flag.ToString() == "0" ||
                 (obj.OriginalData.ContainsKey("secret") && obj.OriginalData["secret"].ToString() == "1"))

@@ -59,10 +59,10 @@ namespace ZALDATIA.Pages.Main.Place
         /// </summary>
         void MessagePage_Loaded(object sender, RoutedEventArgs e)
         {
-            if (SESSION("ReplyMyComment_ReplySuccess") != null)
+            if (SESSION("ReplyComment_ReplySuccess") != null)
             {
                 ShowState("回消息成功");
-                SESSION("ReplyMyComment_ReplySuccess", null);
+                SESSION("ReplyComment_ReplySuccess", null);
             }
         }
 
