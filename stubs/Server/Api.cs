@@ -23,11 +23,15 @@ namespace ZALDATIA.Server
         const int EXP_CHECKIN = 5, EXP_RECORD = 2, EXP_PHOTO = 3, EXP_NEW_POI = 10;
         static readonly Dictionary<int, string> TypeNames = new() { { 1, "文化教育" }, { 20, "办公住宿" }, { 25, "政府机关" }, { 32, "路桥设施" },
             { 40, "交通运输" }, { 49, "生活服务" }, { 72, "美食餐饮" }, { 96, "运动健身" }, { 113, "酒店宾馆" }, { 123, "购物场所" }, { 142, "休闲娱乐" }, { 159, "旅游景点" } };
+        // The sites a user's check-ins can be synced to (bindSyncSite), with their shown names.
+        static readonly Dictionary<string, string> SyncSites = new() { { "sina", "新浪微博" } };
         static readonly JsonSerializerOptions json = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         // Ids 10001 and 10002 are the app's own accounts (no follow button), so ids start after them.
         int seq = 10002;
         readonly Dictionary<int, User> users = new();
+        // User 0, the system: it sends notices, in a conversation that takes no reply.
+        readonly User system = new() { Nick = "系统消息" };
         readonly Dictionary<string, User> sessions = new();
         readonly Dictionary<string, Account> outside = new();
         readonly Dictionary<string, (string Key, string SnKey)> tickets = new();
@@ -171,7 +175,7 @@ namespace ZALDATIA.Server
                 case "getMsgGroupList":
                     return Paged(msgs.Where(m => m.From == me.ID || m.To == me.ID).GroupBy(m => m.Group).Select(g => g.Last()).OrderByDescending(m => m.ID), m =>
                     {
-                        var peer = users[m.From == me.ID ? m.To : m.From];
+                        var peer = users.GetValueOrDefault(m.From == me.ID ? m.To : m.From, system);
                         return D("msgGroupID", m.Group, "userID", peer.ID, "nickName", peer.Nick, "icon35", Icon(peer), "lastMsg", m.Content, "lastMsgTime", m.Time,
                             "newMsgCount", msgs.Count(x => x.Group == m.Group && x.To == me.ID && !x.Read));
                     }, "msgGroups");
@@ -184,10 +188,7 @@ namespace ZALDATIA.Server
                 case "sendMsg":
                     var to = users.GetValueOrDefault(Int("recvID"));
                     if (to == null) return Fail("121", "用户不存在");
-                    var pair = (Math.Min(me.ID, to.ID), Math.Max(me.ID, to.ID));
-                    if (!groups.ContainsKey(pair)) groups[pair] = ++seq;
-                    var msg = new Msg { ID = ++seq, Group = groups[pair], From = me.ID, To = to.ID, Content = Q("content"), Time = now };
-                    msgs.Add(msg);
+                    var msg = Send(me, to, Q("content"));
                     return Ok(D("msgID", msg.ID, "msgGroupID", msg.Group));
                 case "bindSyncSite":
                     me.Sites[Q("site")] = Q("name");
@@ -254,15 +255,20 @@ namespace ZALDATIA.Server
         #region 游戏规则：经验、地主、领地、游票
 
         // The lord of a place is the user with the most experience there (a tie keeps the lord).
+        // expDiff: how far I am behind the lord; a lord who already held the place hears the lead over the next user (0 = just became lord).
         Dictionary<string, object> Gain(User me, Poi p, int n)
         {
+            bool held = p.LordID == me.ID;
             exp[(p.ID, me.ID)] = Exp(p, me.ID) + n;
             if (Exp(p, me.ID) > Exp(p, p.LordID))
             {
+                if (p.LordID != 0) Send(system, users[p.LordID], me.Nick + "成为了" + p.Name + "的新地主");
                 p.LordID = me.ID;
                 AddFeed(me, p, 18, "");
             }
-            return D("exp", n, "expDiff", Exp(p, p.LordID) - Exp(p, me.ID), "expTotal", Exp(p, me.ID), "lord", Lord(p));
+            int diff = held ? Exp(p, me.ID) - exp.Where(e => e.Key.Poi == p.ID && e.Key.User != me.ID).Select(e => e.Value).DefaultIfEmpty().Max()
+                : Exp(p, p.LordID) - Exp(p, me.ID);
+            return D("exp", n, "expDiff", diff, "expTotal", Exp(p, me.ID), "lord", Lord(p));
         }
 
         int Exp(Poi p, int userID) => exp.GetValueOrDefault((p.ID, userID));
@@ -295,6 +301,7 @@ namespace ZALDATIA.Server
             {
                 d["sessID"] = sess;
                 d["autoID"] = u.AutoID;
+                d["syncSites"] = SyncSites.Select(x => D("site", x.Key, "chname", x.Value, "isBind", u.Sites.ContainsKey(x.Key) ? "1" : "0")).ToList();
             }
             return d;
         }
@@ -333,6 +340,16 @@ namespace ZALDATIA.Server
 
         void AddFeed(User me, Poi p, int type, string msg, bool secret = false, int pic = 0) =>
             feeds.Add(new Feed { ID = ++seq, Type = type, UserID = me.ID, PoiID = p.ID, Msg = msg, Time = now, Source = Q("ct"), Secret = secret, Pic = pic });
+
+        // Each pair of users has one conversation.
+        Msg Send(User from, User to, string content)
+        {
+            var pair = (Math.Min(from.ID, to.ID), Math.Max(from.ID, to.ID));
+            if (!groups.ContainsKey(pair)) groups[pair] = ++seq;
+            var msg = new Msg { ID = ++seq, Group = groups[pair], From = from.ID, To = to.ID, Content = content, Time = now };
+            msgs.Add(msg);
+            return msg;
+        }
 
         bool Follows(int from, int to) => follows.Any(f => f.From == from && f.To == to);
 

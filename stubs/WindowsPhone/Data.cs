@@ -64,6 +64,8 @@ namespace System.Windows.Data
             foreach (var name in path.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 if (value == null) break;
+                // [key]: a string indexer, as of a dictionary
+                if (name.StartsWith("[")) { var dict = value as System.Collections.IDictionary; value = dict == null ? null : dict[name.Trim('[', ']')]; continue; }
                 var p = value.GetType().GetProperty(name);
                 value = p == null ? null : p.GetValue(value, null);
             }

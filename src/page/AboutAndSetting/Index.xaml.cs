@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
@@ -31,6 +32,9 @@ namespace ZALDATIA.Pages.AboutAndSetting
 
         protected override void OnPageLoad(int status, int pivot_index)
         {
+            // Each sync site of the signed-in user opens BindPage with its own entry, which the
+            // page marks bound and saves with the user.
+            listSync.ItemsSource = (SESSION("User") as Dictionary<string, object>)["syncSites"] as List<object>;
             // Only the exact string "False" shows the switch as off. A missing cookie leaves it as
             // it is.
             if (COOKIE("IsOpenLocation") == "False")

@@ -714,6 +714,7 @@ namespace ZALDATIA.Pages.Main {
             openImgCWindow.Url = imgImg.Tag as string;
             openImgCWindow.Open(()=>{
                 childWindowIsOpen = false;
+                ZALDATIA.NavigationService.CanNavigate = true;
             });
         }
 
