@@ -48,7 +48,7 @@ namespace ZALDATIA.Tests
             Phone.Pivot(2);
             WaitFor("阿明");
             Phone.Tap("[image]");
-            Phone.Run(0.2);
+            Phone.Run(0.2); // the page goes back only from a cancel that comes 100 ms or more after the chooser opened
             Phone.Photo(null);
             WaitFor(typeof(ZALDATIA.Pages.Main.Index));
             Phone.Tap("[image]");
