@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Phone.Testing;
@@ -43,6 +45,30 @@ namespace ZALDATIA.Tests
         protected void Launch()
         {
             Phone.Launch(typeof(App).Assembly);
+        }
+
+        /// <summary>Another person's phone, straight to the server: the reply's data.</summary>
+        protected static Dictionary<string, object> Call(string query)
+        {
+            using (var http = new HttpClient())
+                return ((Dictionary<string, object>)Utils.json_decode(
+                    http.GetStringAsync("http://" + SystemConfig.data["service_url"] + "/?" + query).Result))["data"] as Dictionary<string, object>;
+        }
+
+        /// <summary>Registers on the login page's register tab and closes the privacy notice: the main page.</summary>
+        protected void SignUp(string email = "me@b.com", string nick = "阿明", bool allowLocation = true)
+        {
+            Launch();
+            WaitFor(typeof(ZALDATIA.Pages.Index));
+            Phone.Pivot(1);
+            Phone.Type("txtRegisterEmail", email);
+            Phone.Type("txtRegisterPwd", "secret1");
+            Phone.Type("txtRegisterNickname", nick);
+            Phone.Tap("btnRegiester");
+            WaitFor("隐私声明");
+            if (!allowLocation) Phone.Tap("checkBoxPrivacy");
+            Phone.Tap("确定");
+            WaitFor(typeof(ZALDATIA.Pages.Main.Index));
         }
 
         /// <summary>Runs the app until the page of that type is shown.</summary>

@@ -43,21 +43,6 @@ namespace ZALDATIA.Tests
             return (string)Call(sess + "do=addPoi&typeID=72&address=Road&poiName=" + name + "&lat=" + lat + "&lng=121.5")["poiID"];
         }
 
-        void SignUp(string email, string nick, bool allowLocation = true)
-        {
-            Launch();
-            WaitFor(typeof(ZALDATIA.Pages.Index));
-            Phone.Pivot(1);
-            Phone.Type("txtRegisterEmail", email);
-            Phone.Type("txtRegisterPwd", "secret1");
-            Phone.Type("txtRegisterNickname", nick);
-            Phone.Tap("btnRegiester");
-            WaitFor("隐私声明");
-            if (!allowLocation) Phone.Tap("checkBoxPrivacy");
-            Phone.Tap("确定");
-            WaitFor(typeof(ZALDATIA.Pages.Main.Index));
-        }
-
         // the screen's lines without their indents and group marks
         string[] Lines()
         {

@@ -14,13 +14,6 @@ namespace ZALDATIA.Tests
     {
         readonly Dictionary<string, string> sess = new Dictionary<string, string>();
 
-        // another person's phone, straight to the server: the reply's data
-        static Dictionary<string, object> Call(string query)
-        {
-            using (var http = new HttpClient())
-                return ((Dictionary<string, object>)Utils.json_decode(
-                    http.GetStringAsync("http://" + SystemConfig.data["service_url"] + "/?" + query).Result))["data"] as Dictionary<string, object>;
-        }
 
         // an account with the password secret1; returns its id
         string Account(string nick)

@@ -49,13 +49,6 @@ namespace ZALDATIA.Tests
 
         List<string> Sent(string action) { lock (sent) return sent.Where(q => q.Contains("do=" + action + "&")).ToList(); }
 
-        // another user's phone, straight to the server: the reply's data
-        static Dictionary<string, object> Call(string query)
-        {
-            using (var http = new HttpClient())
-                return (Dictionary<string, object>)((Dictionary<string, object>)Utils.json_decode(
-                    http.GetStringAsync("http://" + SystemConfig.data["service_url"] + "/?" + query).Result))["data"];
-        }
 
         // 老王 adds 老王面馆 (and is its lord with 10 points); returns the place's id
         string LaoWangsPlace(string tel = "021-12345678", string name = "老王面馆")
@@ -67,16 +60,7 @@ namespace ZALDATIA.Tests
         void SignUp()
         {
             Phone.Gps(31.2, 121.5);
-            Launch();
-            WaitFor(typeof(ZALDATIA.Pages.Index));
-            Phone.Pivot(1);
-            Phone.Type("txtRegisterEmail", "a@b.com");
-            Phone.Type("txtRegisterPwd", "secret1");
-            Phone.Type("txtRegisterNickname", "阿明");
-            Phone.Tap("btnRegiester");
-            WaitFor("隐私声明");
-            Phone.Tap("确定");
-            WaitFor(typeof(ZALDATIA.Pages.Main.Index));
+            SignUp("a@b.com");
         }
 
         void Search(string keyword)

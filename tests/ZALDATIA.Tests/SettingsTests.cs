@@ -10,20 +10,6 @@ namespace ZALDATIA.Tests
 {
     public class SettingsTests : AppTest
     {
-        void SignUp()
-        {
-            Launch();
-            WaitFor(typeof(ZALDATIA.Pages.Index));
-            Phone.Pivot(1);
-            Phone.Type("txtRegisterEmail", "me@b.com");
-            Phone.Type("txtRegisterPwd", "secret1");
-            Phone.Type("txtRegisterNickname", "阿明");
-            Phone.Tap("btnRegiester");
-            WaitFor("隐私声明");
-            Phone.Tap("确定");
-            WaitFor(typeof(ZALDATIA.Pages.Main.Index));
-        }
-
         void Settings()
         {
             Phone.Tap("设置");
