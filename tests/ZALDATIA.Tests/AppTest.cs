@@ -5,6 +5,8 @@ using System.IO.IsolatedStorage;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Phone.Testing;
 using Xunit;
@@ -53,6 +55,41 @@ namespace ZALDATIA.Tests
             using (var http = new HttpClient())
                 return ((Dictionary<string, object>)Utils.json_decode(
                     http.GetStringAsync("http://" + SystemConfig.data["service_url"] + "/?" + query).Result))["data"] as Dictionary<string, object>;
+        }
+
+        /// <summary>
+        /// Points the app at a listener of the test's own, for the cases the server stand-in cannot give: each request
+        /// (its head) is answered with what answer makes of it. The test stops the listener it gets.
+        /// </summary>
+        protected static TcpListener OwnServer(Func<string, string> answer)
+        {
+            var own = new TcpListener(IPAddress.Loopback, 0);
+            own.Start();
+            SystemConfig.data["service_url"] = "127.0.0.1:" + ((IPEndPoint)own.LocalEndpoint).Port;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = own.AcceptTcpClient())
+                        {
+                            var stream = client.GetStream();
+                            var request = "";
+                            var buffer = new byte[4096];
+                            while (!request.Contains("\r\n\r\n"))
+                                request += Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                            var reply = Encoding.UTF8.GetBytes(answer(request));
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                }
+                catch (SocketException) { }
+            }) { IsBackground = true }.Start();
+            return own;
+        }
+
+        protected static string Reply(string status, string body)
+        {
+            return "HTTP/1.1 " + status + "\r\nContent-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body;
         }
 
         /// <summary>Registers on the login page's register tab and closes the privacy notice: the main page.</summary>

@@ -1,10 +1,6 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
-using System.Threading;
 using Xunit;
 
 namespace ZALDATIA.Tests
@@ -19,28 +15,7 @@ namespace ZALDATIA.Tests
         {
             Launch();
             WaitFor(typeof(ZALDATIA.Pages.Index));
-            var own = new TcpListener(IPAddress.Loopback, 0);
-            own.Start();
-            SystemConfig.data["service_url"] = "127.0.0.1:" + ((IPEndPoint)own.LocalEndpoint).Port;
-            new Thread(() =>
-            {
-                while (true)
-                    using (var client = own.AcceptTcpClient())
-                    {
-                        var stream = client.GetStream();
-                        var request = "";
-                        var buffer = new byte[4096];
-                        while (!request.Contains("\r\n\r\n"))
-                            request += Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
-                        var reply = Encoding.UTF8.GetBytes(replies.Take());
-                        stream.Write(reply, 0, reply.Length);
-                    }
-            }) { IsBackground = true }.Start();
-        }
-
-        static string Reply(string status, string body)
-        {
-            return "HTTP/1.1 " + status + "\r\nContent-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body;
+            OwnServer(request => replies.Take());
         }
 
         static Dictionary<string, object> Login()

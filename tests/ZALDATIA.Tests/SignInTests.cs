@@ -153,29 +153,8 @@ namespace ZALDATIA.Tests
         // signs in against a server of the test's own that takes anyone and answers checkVersion with the code
         void SignInAgainstVersion(string code, int? lastCheck)
         {
-            var own = new TcpListener(IPAddress.Loopback, 0);
-            own.Start();
-            SystemConfig.data["service_url"] = "127.0.0.1:" + ((IPEndPoint)own.LocalEndpoint).Port;
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                        using (var client = own.AcceptTcpClient())
-                        {
-                            var stream = client.GetStream();
-                            var request = "";
-                            var buffer = new byte[4096];
-                            while (!request.Contains("\r\n\r\n"))
-                                request += Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
-                            var body = request.Contains("do=checkVersion") ? "{\"response\":\"" + code + "\",\"message\":\"版本" + code + "\"}"
-                                : "{\"response\":\"100\",\"message\":\"\",\"data\":{\"userID\":\"1\",\"sessID\":\"s\",\"autoID\":\"a\"}}";
-                            var reply = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body);
-                            stream.Write(reply, 0, reply.Length);
-                        }
-                }
-                catch (SocketException) { }
-            }) { IsBackground = true }.Start();
+            var own = OwnServer(request => Reply("200 OK", request.Contains("do=checkVersion") ? "{\"response\":\"" + code + "\",\"message\":\"版本" + code + "\"}"
+                : "{\"response\":\"100\",\"message\":\"\",\"data\":{\"userID\":\"1\",\"sessID\":\"s\",\"autoID\":\"a\"}}"));
             Utils.cookie("User", null);
             Utils.session("User", null);
             Utils.cookie("last_check_version_time", lastCheck == null ? null : (Utils.ConvertToUnixTimestamp(DateTime.Now) + lastCheck).ToString());
