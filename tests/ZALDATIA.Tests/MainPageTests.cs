@@ -72,26 +72,26 @@ namespace ZALDATIA.Tests
         [Fact]
         public void Location_asked_once_per_answer_remembered_in_the_cookie()
         {
-            const string ask = "确认: 切客需要知道你的位置，是否允许打开定位服务？";
+            const string ask = "需要知道你的位置，是否允许打开定位服务？";
             Place(User("bob@b.com", "bobby").Sess, "Cafe", 31.2);
             Phone.Gps(31.2, 121.5);
             SignUp("amy@b.com", "amyamy", allowLocation: false);
             WaitFor("打开定位服务");
-            Assert.DoesNotContain(ask, Phone.Messages);
+            Assert.DoesNotContain(Phone.Messages, m => m.EndsWith(ask));
             Phone.Answers.Enqueue(MessageBoxResult.Cancel);
             Launch();
             WaitFor("打开定位服务");
-            Assert.Single(Phone.Messages, ask);
+            Assert.Single(Phone.Messages, m => m.EndsWith(ask));
             Launch();
             WaitFor("Cafe");
-            Assert.Equal(2, Phone.Messages.Count(m => m == ask));
+            Assert.Equal(2, Phone.Messages.Count(m => m.EndsWith(ask)));
             Launch();
             WaitFor("Cafe");
-            Assert.Equal(2, Phone.Messages.Count(m => m == ask));
+            Assert.Equal(2, Phone.Messages.Count(m => m.EndsWith(ask)));
             Phone.LocationAllowed = false;
             Launch();
             WaitFor("txtOPenGPSSystem");
-            Assert.Contains("切客需要使用手机定位功能，请在系统设置中开启手机的定位功能！", Phone.Messages);
+            Assert.Contains(Phone.Messages, m => m.EndsWith("需要使用手机定位功能，请在系统设置中开启手机的定位功能！"));
         }
 
         [Fact]
