@@ -66,6 +66,7 @@ namespace ZALDATIA.Tests
             WebApi.Instance.loginSiteUser(Login(), r => first = r);
             Phone.Pivot(1); // a tab change (like a navigation) moves the page counter
             replies.Add(Reply("200 OK", "{\"response\":\"100\",\"message\":\"first\"}"));
+            Assert.True(Phone.RunUntil(() => replies.Count == 0));
             replies.Add(Reply("200 OK", "{\"response\":\"100\",\"message\":\"second\"}"));
             Assert.Equal("second", Ask()["message"]);
             Phone.Settle();
