@@ -92,6 +92,31 @@ namespace ZALDATIA.Tests
             return "HTTP/1.1 " + status + "\r\nContent-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body;
         }
 
+        /// <summary>Each account's session, by nickname.</summary>
+        protected readonly Dictionary<string, string> sess = new Dictionary<string, string>();
+
+        /// <summary>An account made by another person's phone, with the password secret1; returns its id.</summary>
+        protected string Account(string nick)
+        {
+            var d = Call("do=regSiteUser&name=" + nick + "@b.com&pwd=secret1&nickName=" + nick + "&sex=1");
+            sess[nick] = (string)d["sessID"];
+            return (string)d["userID"];
+        }
+
+        /// <summary>From the login page (the first launch, else after logging out of the main page) to the main page.</summary>
+        protected void SignIn(string nick)
+        {
+            if (Phone.App == null) Launch();
+            else Phone.Tap("注销");
+            WaitFor(typeof(ZALDATIA.Pages.Index));
+            Phone.Type("txtLoginEmail", nick + "@b.com");
+            Phone.Type("txtLoginPwd", "secret1");
+            Phone.Tap("btnLogin");
+            WaitFor("隐私声明");
+            Phone.Tap("确定");
+            WaitFor(typeof(ZALDATIA.Pages.Main.Index));
+        }
+
         /// <summary>Registers on the login page's register tab and closes the privacy notice: the main page.</summary>
         protected void SignUp(string email = "me@b.com", string nick = "阿明", bool allowLocation = true)
         {

@@ -12,17 +12,6 @@ namespace ZALDATIA.Tests
 {
     public class MessagesTests : AppTest
     {
-        readonly Dictionary<string, string> sess = new Dictionary<string, string>();
-
-
-        // an account with the password secret1; returns its id
-        string Account(string nick)
-        {
-            var d = Call("do=regSiteUser&name=" + nick + "@b.com&pwd=secret1&nickName=" + nick + "&sex=1");
-            sess[nick] = (string)d["sessID"];
-            return (string)d["userID"];
-        }
-
         // bobby adds a place, so he has feeds (he opened it and became its lord); amyamy follows him
         string Feeds()
         {
@@ -30,20 +19,6 @@ namespace ZALDATIA.Tests
             Account("amyamy");
             Call("do=addAtten&sessID=" + sess["amyamy"] + "&userID=" + bob);
             return (string)Call("do=addPoi&sessID=" + sess["bobby"] + "&poiName=Cafe&typeID=72&address=Road 1&lat=31.2&lng=121.5")["poiID"];
-        }
-
-        // from the login page (the first launch, else after logging out of the main page) to the main page
-        void SignIn(string nick)
-        {
-            if (Phone.App == null) Launch();
-            else Phone.Tap("注销");
-            WaitFor(typeof(ZALDATIA.Pages.Index));
-            Phone.Type("txtLoginEmail", nick + "@b.com");
-            Phone.Type("txtLoginPwd", "secret1");
-            Phone.Tap("btnLogin");
-            WaitFor("隐私声明");
-            Phone.Tap("确定");
-            WaitFor(typeof(ZALDATIA.Pages.Main.Index));
         }
 
         // the "me" tab's unread count opens the messages page

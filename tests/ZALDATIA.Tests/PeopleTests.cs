@@ -10,17 +10,6 @@ namespace ZALDATIA.Tests
 {
     public class PeopleTests : AppTest
     {
-        readonly Dictionary<string, string> sess = new Dictionary<string, string>();
-
-
-        // an account with the password secret1; returns its id
-        string Account(string nick)
-        {
-            var d = Call("do=regSiteUser&name=" + nick + "@b.com&pwd=secret1&nickName=" + nick + "&sex=1");
-            sess[nick] = (string)d["sessID"];
-            return (string)d["userID"];
-        }
-
         // the person adds a place of the type and checks in there (so is its lord)
         string CheckIn(string nick, string place, int type = 72)
         {
@@ -32,19 +21,6 @@ namespace ZALDATIA.Tests
         void Follow(string nick, string userID)
         {
             Call("do=addAtten&sessID=" + sess[nick] + "&userID=" + userID);
-        }
-
-        // on the login page (launched the first time), then past the privacy notice to the main page
-        void SignIn(string nick)
-        {
-            if (Phone.App == null) Launch();
-            WaitFor(typeof(ZALDATIA.Pages.Index));
-            Phone.Type("txtLoginEmail", nick + "@b.com");
-            Phone.Type("txtLoginPwd", "secret1");
-            Phone.Tap("btnLogin");
-            WaitFor("隐私声明");
-            Phone.Tap("确定");
-            WaitFor(typeof(ZALDATIA.Pages.Main.Index));
         }
 
         // the main page's "me" tab, then one of its sections
