@@ -444,7 +444,7 @@ namespace ZALDATIA
 				{
 					if (handler.Target is PhoneApplicationPage)
 					{
-						((PhoneApplicationPage)handler.Target).Dispatcher.BeginInvoke(new Action(() => { handler(return_param); }));
+						((PhoneApplicationPage)handler.Target).Dispatcher.BeginInvoke(new Action(() => { if (page_counter == Utils.get_page_counter()) handler(return_param); }));
 					}
 					else
 					{
@@ -466,7 +466,7 @@ namespace ZALDATIA
 				{
 					if (handler.Target is PhoneApplicationPage)
 					{
-						((PhoneApplicationPage)handler.Target).Dispatcher.BeginInvoke(new Action(() => { handler(return_param); }));
+						((PhoneApplicationPage)handler.Target).Dispatcher.BeginInvoke(new Action(() => { if (page_counter == Utils.get_page_counter()) handler(return_param); }));
 					}
 					else
 					{

@@ -90,12 +90,14 @@ namespace ZALDATIA.Tests
         {
             LaoWangsPlace();
             SignUp();
-            Search("咖啡");
-            WaitFor("没有搜索结果");
-            Assert.True(Phone.Shows("(添加地点)"));
             Search("面馆");
             WaitFor("距离0米");
             Assert.True(Phone.Shows("老王面馆") && Phone.Shows("上海市某路1号") && Phone.Shows("0人来过"));
+            Search("咖啡");
+            WaitFor("没有搜索结果");
+            Assert.True(Phone.Shows("(添加地点)") && !Phone.Shows("老王面馆"));
+            Search("面馆");
+            Assert.True(Phone.RunUntil(() => !Phone.Shows("没有搜索结果")), Phone.Screen());
             Phone.Tap("老王面馆");
             WaitFor(typeof(Place.Index));
             WaitFor("老王  #txtNickName");
@@ -123,10 +125,14 @@ namespace ZALDATIA.Tests
             Assert.Equal("请输入正确的电话号码！", Phone.Messages.Last());
             Assert.Empty(Sent("addPoi"));
             Phone.Type("txtPhoneNumber", "021-12345678");
+            // a person reads the box a while: the place's first reply arrives meanwhile
+            Phone.OnMessageBox = (text, caption, button) => { System.Threading.Thread.Sleep(1000); return System.Windows.MessageBoxResult.OK; };
             Phone.AppBar(0);
             WaitFor(typeof(Place.Index));
             WaitForMessage("恭喜你，开荒成功！: 经验值+10点，恭喜你成为本地地主，继续加油吧！");
             WaitFor("阿明  #txtNickName");
+            Phone.Settle();
+            Assert.Single(Phone.Screen().Split('\n'), l => l.EndsWith("阿明 开荒"));
             Assert.Contains("poiName=老王面馆&phone=021-12345678&address=上海市某路1号&typeID=72&subTypeID=74", Sent("addPoi").Single());
         }
 

@@ -76,9 +76,9 @@ namespace ZALDATIA.Pages.Main.Place
             {
                 // List 中都是 Dictionary
                 IEnumerable<Poi> qpois = pois.Select(c => QKClassHelp.Create<Poi>(c));
+                listBoxPlace.Children.Clear();
                 foreach(Poi poi in qpois)
                 {
-                    // Items are appended to the panel without clearing it first.
                     CreatePoiItem(poi);
                 }
 
