@@ -65,6 +65,7 @@ namespace ZALDATIA.Tests
             Messages();
             Phone.Pivot(1);
             WaitFor("nice place");
+            Assert.Matches(@"\n\s*(刚刚|\d+秒前)\n", Phone.Screen());
             Phone.Tap("nice place");
             WaitFor(typeof(Concern.ReplyComment));
             Phone.Type("txtReply", "thanks");
@@ -104,6 +105,7 @@ namespace ZALDATIA.Tests
             Messages();
             WaitFor("hello");
             Assert.True(Phone.RunUntil(Highlighted));
+            Assert.Matches(@"\n\s*(刚刚|\d+秒前)\n", Phone.Screen());
             Phone.Tap("hello");
             WaitFor(typeof(Place.MessageGroupDetails));
             WaitFor("hello");

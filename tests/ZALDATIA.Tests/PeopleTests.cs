@@ -54,6 +54,7 @@ namespace ZALDATIA.Tests
             SignIn("Bob");
             Mine("签到");
             WaitFor("Bob@咖啡馆签到");
+            Assert.Matches(@"\n\s*(刚刚|\d+秒前)\n", Phone.Screen());
             Phone.Pivot(1);
             WaitFor("图书馆");
             Assert.True(Phone.Shows("咖啡馆"));
@@ -135,6 +136,7 @@ namespace ZALDATIA.Tests
             Phone.Tap("签到");
             WaitFor(typeof(Concern.User));
             WaitFor("Bob@咖啡馆签到");
+            Assert.True(Phone.Shows("hello"));
             Phone.Pivot(1);
             WaitFor("15");
             Assert.True(Phone.Shows("咖啡馆"));

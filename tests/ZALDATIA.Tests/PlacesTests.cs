@@ -282,6 +282,12 @@ namespace ZALDATIA.Tests
             using (var http = new HttpClient())
             using (var stored = SKBitmap.Decode(http.GetByteArrayAsync((string)((List<object>)feed["minPicUrls"])[0]).Result))
                 Assert.Equal((40, 30), (stored.Width, stored.Height));
+            // once the big photo is closed, the lord's name opens his page again
+            Phone.Tap("imgFeed");
+            WaitFor("[image]  #img");
+            Phone.Back();
+            Phone.Tap("txtNickName");
+            WaitFor(typeof(ZALDATIA.Pages.Main.Concern.Index));
         }
 
         [Fact]

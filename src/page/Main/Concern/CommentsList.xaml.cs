@@ -401,7 +401,7 @@ namespace ZALDATIA.Pages.Main.Concern
             ZALDATIA.NavigationService.CanNavigate = false;
             Image img = sender as Image;
             var view = new BrowserBigPhotoChildWindow { Url = img.Tag as string };
-            view.Open();
+            view.Open(() => { ZALDATIA.NavigationService.CanNavigate = true; });
         }
         #endregion
 

@@ -731,7 +731,7 @@ namespace ZALDATIA.Pages.Main.Concern
             // The template's Tag holds the large picture address, while Source shows the small
             // one.
             BrowserBigPhotoChildWindow _childWindow = new BrowserBigPhotoChildWindow() { Url = image.Tag as String };
-            _childWindow.Open();
+            _childWindow.Open(() => { ZALDATIA.NavigationService.CanNavigate = true; });
         }
 
         private void panelFans_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

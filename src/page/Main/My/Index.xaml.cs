@@ -971,7 +971,7 @@ namespace ZALDATIA.Pages.Main.My
             // maxPicUrl carried in the image's Tag.
             ZALDATIA.NavigationService.CanNavigate = false;
             Image img = sender as Image;
-            new BrowserBigPhotoChildWindow { Url = img.Tag as string }.Open();
+            new BrowserBigPhotoChildWindow { Url = img.Tag as string }.Open(() => { ZALDATIA.NavigationService.CanNavigate = true; });
         }
 
         private void panelAttenImg_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

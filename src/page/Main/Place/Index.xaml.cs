@@ -505,7 +505,7 @@ namespace ZALDATIA.Pages.Main.Place
             ZALDATIA.NavigationService.CanNavigate = false;
             var imgFeed = (sender as Image);
             var browserBigPhotoChildWindow = new Pages.Main.Concern.BrowserBigPhotoChildWindow { Url = imgFeed.Tag as string };
-            browserBigPhotoChildWindow.Open();
+            browserBigPhotoChildWindow.Open(() => { ZALDATIA.NavigationService.CanNavigate = true; });
         }
 
         private void listBoxCheckIn_SelectionChanged(object sender, SelectionChangedEventArgs e)
