@@ -27,6 +27,10 @@ namespace ZALDATIA.Server
         static readonly Dictionary<string, string> SyncSites = new() { { "sina", "新浪微博" } };
         static readonly JsonSerializerOptions json = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
+        // The newest version of the app and the oldest one still served (--newest, --oldest); unset = the version the app sends.
+        readonly string newest, oldest;
+        public Api(string newest, string oldest) { this.newest = newest; this.oldest = oldest; }
+
         // Ids 10001 and 10002 are the app's own accounts (no follow button), so ids start after them.
         int seq = 10002;
         readonly Dictionary<int, User> users = new();
@@ -88,7 +92,7 @@ namespace ZALDATIA.Server
                 case "loginSinaUser": return Login("sina");
                 case "regSdoUser": return Reg("sdo");
                 case "regSinaUser": return Reg("sina");
-                case "checkVersion": return Ok(D());
+                case "checkVersion": return CheckVersion();
             }
             var me = sessions.GetValueOrDefault(Q("sessID")) ?? users.Values.FirstOrDefault(u => u.AutoID == Q("autoID"));
             if (me == null) return Fail("103", "请先登录");
@@ -376,6 +380,15 @@ namespace ZALDATIA.Server
         }
 
         #endregion
+
+        // 202: older than the oldest served, so the app stops; 201: a newer version, the app goes on; 100: up to date.
+        object CheckVersion()
+        {
+            var v = Version.TryParse(Q("v"), out var parsed) ? parsed : new Version(0, 0);
+            if (oldest != null && v < Version.Parse(oldest)) return Fail("202", "当前版本" + Q("v") + "已停止使用，请升级到" + (newest ?? oldest));
+            if (newest != null && v < Version.Parse(newest)) return Fail("201", "有新版本" + newest + "，建议升级");
+            return Ok(D());
+        }
 
         #region 请求与回复
 

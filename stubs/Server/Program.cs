@@ -3,7 +3,7 @@ namespace ZALDATIA.Server
 {
     public static class Program
     {
-        // dotnet run --project stubs/Server -- --urls http://localhost:5080
+        // dotnet run --project stubs/Server -- --urls http://localhost:5080 [--newest 1.1] [--oldest 1.1]
         public static void Main(string[] args) => Build(args).Run();
 
         /// <summary>Starts a server with empty state in-process on url (e.g. http://127.0.0.1:5123); StopAsync ends it.</summary>
@@ -19,7 +19,7 @@ namespace ZALDATIA.Server
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ApplicationName = typeof(Program).Assembly.GetName().Name });
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var app = builder.Build();
-            var api = new Api();
+            var api = new Api(app.Configuration["newest"], app.Configuration["oldest"]);
             app.MapGet("/p/{name}", api.Picture);
             app.Map("/", api.Handle);
             return app;

@@ -461,7 +461,7 @@ namespace Microsoft.Phone.Testing
             return enabled;
         }
 
-        /// <summary>Scrolls a scroll viewer (by name, else the first one on the screen) to its bottom.</summary>
+        /// <summary>Scrolls a scroll viewer (by name, else the first one on the screen) to its bottom, as a finger does.</summary>
         public void Scroll(string name = null)
         {
             Flush();
@@ -470,7 +470,17 @@ namespace Microsoft.Phone.Testing
                 : Shown().OfType<ScrollViewer>().FirstOrDefault(x => x.Content != null);
             if (sv == null) throw new InvalidOperationException("Nothing to scroll.\n" + Screen());
             Measure(sv);
-            sv.ScrollToVerticalOffset(sv.ScrollableHeight);
+            // a finger's scroll: it goes down on the viewer, moves the content to its bottom, and lifts
+            Dispatcher.Run(() =>
+            {
+                sv.RaiseMouseLeftButtonDown(new MouseButtonEventArgs { OriginalSource = sv });
+                sv.RaiseManipulationStarted(new ManipulationStartedEventArgs { OriginalSource = sv });
+                sv.RaiseMouseMove(new MouseEventArgs { OriginalSource = sv });
+                sv.ScrollToVerticalOffset(sv.ScrollableHeight);
+                sv.RaiseMouseMove(new MouseEventArgs { OriginalSource = sv });
+                sv.RaiseManipulationCompleted(new ManipulationCompletedEventArgs { OriginalSource = sv });
+                sv.RaiseMouseLeftButtonUp(new MouseButtonEventArgs { OriginalSource = sv });
+            });
         }
 
         IApplicationBar Bar()

@@ -99,7 +99,7 @@ namespace ZALDATIA.Tests
         public void J22_two_people_exchange_private_messages_from_their_conversation()
         {
             string bob = Account("bobby");
-            Account("amyamy");
+            string amy = Account("amyamy");
             Call("do=sendMsg&sessID=" + sess["amyamy"] + "&recvID=" + bob + "&content=hello");
             SignIn("bobby");
             Messages();
@@ -132,6 +132,18 @@ namespace ZALDATIA.Tests
             WaitFor("发消息成功");
             var docks = ((IEnumerable<Place.MessageGroupDetails.MessageGroupDetail>)((ItemsControl)Find("listBoxMessageGroupDetail")).ItemsSource).Select(m => m.Dock);
             Assert.Equal(new[] { Dock.Right, Dock.Left, Dock.Right }, docks);
+            for (int i = 1; i <= 22; i++) Call("do=sendMsg&sessID=" + sess["bobby"] + "&recvID=" + amy + "&content=more" + i.ToString("00"));
+            Phone.Back();
+            WaitFor(typeof(Place.MessagePage));
+            Phone.Tap("刷新");
+            WaitFor("more22");
+            Phone.Tap("more22");
+            WaitFor(typeof(Place.MessageGroupDetails));
+            WaitFor("more03");
+            Assert.False(Phone.Shows("more02"));
+            Phone.Scroll();
+            WaitFor("hello");
+            Assert.Equal(25, ((ItemsControl)Find("listBoxMessageGroupDetail")).ItemsSource.Cast<object>().Count());
         }
 
         [Fact]
