@@ -31,9 +31,9 @@ namespace ZALDATIA
                  new PropertyMetadata(Visibility.Visible)
              );
 
-        public string Show
+        public Visibility Show
         {
-            get { return (string)GetValue(ShowProperty); }
+            get { return (Visibility)GetValue(ShowProperty); }
             set { SetValue(ShowProperty, value); }
         }
 

@@ -235,12 +235,12 @@ namespace ZALDATIA
                 if (this.AcceptGoBack)
                 {
                     // A pending goto_redirect is cleared before navigating, so it is followed only
-                    // once.
+                    // once; the parameters NavigateBackTo left go with it.
                     if (SESSION("goto_redirect") != null)
                     {
                         string goto_redirect = SESSION("goto_redirect") as string;
                         SESSION("goto_redirect", null);
-                        NavigateTo(goto_redirect, null);
+                        NavigateTo(goto_redirect, SESSION("GET_PARAM") as Dictionary<string, object>);
                     }
                     else
                         OnPageLoad(STATUS_BACK_LOAD, CurrentPivotSelectedIndex);

@@ -70,8 +70,7 @@ namespace ZALDATIA
                 string val_s = (string)val;
                 val_s = val_s.Trim();
 
-                // The lower bound uses get_chinese_string_length while the upper bound uses the
-                // plain Length of 14.
+                // Both bounds use get_chinese_string_length, so a Chinese character counts two.
                 int l = Utils.get_chinese_string_length(val_s);
                 if (val_s.Length == 0)
                 {
@@ -84,7 +83,7 @@ namespace ZALDATIA
                     ret.ERR_STR = "名字长度为2-7个汉字或4-14个字母、数字！";
                     ret.ERR_PARAM = 4;
                 }
-                else if (val_s.Length > 14)
+                else if (l > 14)
                 {
                     ret.ERR_CODE = RET_LENGTH_MAX;
                     ret.ERR_STR = "名字长度为2-7个汉字或4-14个字母、数字！";

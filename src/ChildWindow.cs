@@ -27,6 +27,7 @@ namespace ZALDATIA
         bool HasApplicationBar;
         Action callBack;
         bool isOpen;
+        EventHandler<System.ComponentModel.CancelEventArgs> backKeyPress;
         public void Open()
         {
             QKApplicationFrame applicationFrame = QKApplicationFrame.Instance;
@@ -50,7 +51,7 @@ namespace ZALDATIA
                 }
                 Grid.SetColumnSpan(this, int.MaxValue);
                 Grid.SetRowSpan(this, int.MaxValue);
-                page.BackKeyPress += (s, e) =>
+                page.BackKeyPress += backKeyPress = (s, e) =>
                 {
                     if (isOpen)
                     {
@@ -73,8 +74,9 @@ namespace ZALDATIA
             if (page.ApplicationBar != null)
             {
                 page.ApplicationBar.IsVisible = HasApplicationBar;
-                page.SupportedOrientations = ChildWindow_SupportedOrientations;
             }
+            page.SupportedOrientations = ChildWindow_SupportedOrientations;
+            page.BackKeyPress -= backKeyPress;
             isOpen = false;
             if (applicationFrame != null)
             {

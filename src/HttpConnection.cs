@@ -102,7 +102,21 @@ namespace ZALDATIA
         private void GetRequestStreamCallback(IAsyncResult asynchronousResult)
         {
             HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
-            Stream postStream = request.EndGetRequestStream(asynchronousResult);
+            Stream postStream;
+            try
+            {
+                postStream = request.EndGetRequestStream(asynchronousResult);
+            }
+            catch (Exception)
+            {
+                // A request that could not connect, or was aborted by the timer, before its body
+                // was sent counts as a timeout, as in GetResponseCallback.
+                if (error_handler != null)
+                {
+                    error_handler(ERR_TIMEOUT);
+                }
+                return;
+            }
 
             byte[] data = null;
 

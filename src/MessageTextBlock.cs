@@ -65,6 +65,7 @@ namespace ZALDATIA
         public MessageTextBlock()
         {
             DefaultStyleKey = (typeof(MessageTextBlock));
+            Date = DateTime.Now.ToString("yyyy-MM-dd hh:mm");
         }
 
         /// <summary>Applies the template and moves to the visual state of the current <see cref="NoticeDirection"/>.</summary>

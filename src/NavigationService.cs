@@ -11,6 +11,10 @@ namespace ZALDATIA
             DependencyProperty.RegisterAttached("Navigate", typeof(Uri), typeof(NavigationService), new PropertyMetadata(null, (e, s) =>
             {
                 var u = e as UIElement;
+                // Removed first, so a value set again does not add a second set of handlers.
+                u.ManipulationStarted -= u_ManipulationStarted;
+                u.ManipulationCompleted -= u_ManipulationCompleted;
+                u.ManipulationDelta -= u_ManipulationDelta;
                 u.ManipulationStarted += u_ManipulationStarted;
                 u.ManipulationCompleted += u_ManipulationCompleted;
                 u.ManipulationDelta += u_ManipulationDelta;

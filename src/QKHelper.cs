@@ -21,6 +21,7 @@ namespace ZALDATIA
 
             BitmapImage bmi = new BitmapImage();
             bmi.SetSource(src);
+            src.Close();
             return bmi;
         }
         public static T GetChild<T>(this System.Collections.Generic.Dictionary<String, Object> map, String key)

@@ -40,11 +40,13 @@ namespace ZALDATIA
 
         /// <summary>
         /// The getter reads the inner box; the setter sets the dependency property and the inner box.
+        /// Before the template is applied both use the dependency property, which OnApplyTemplate
+        /// then hands to the inner box.
         /// </summary>
         public string Password
         {
-            get { return passwordBox.Password; }
-            set { SetValue(PasswordProperty, value); passwordBox.Password = value; }
+            get { return passwordBox == null ? (string)GetValue(PasswordProperty) : passwordBox.Password; }
+            set { SetValue(PasswordProperty, value); if (passwordBox != null) passwordBox.Password = value; }
         }
 
 
@@ -69,6 +71,7 @@ namespace ZALDATIA
             this.passwordBox.PasswordChanged += new RoutedEventHandler(passwordBox_PasswordChanged);
             this.passwordBox.LostFocus += new RoutedEventHandler(passwordBox_LostFocus);
             this.passwordBox.GotFocus += new RoutedEventHandler(passwordBox_GotFocus);
+            this.passwordBox.Password = (string)GetValue(PasswordProperty);
 
             CheckText();
         }

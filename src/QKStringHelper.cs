@@ -119,7 +119,8 @@ namespace ZALDATIA
                     }                       
                 }
                 strs[0] = strs[0].TruncationString(res1);
-                strs[2] = strs[2].TruncationString(res2);
+                if (strs.Length > 2)
+                    strs[2] = strs[2].TruncationString(res2);
                 SetTextBlock(t, strs);
             }
             else

@@ -12,8 +12,7 @@ namespace ZALDATIA
     public class QKTextBox : TextBox
     {
         /// <summary>
-        /// Template part "waterMark"; CheckText assumes it was found, so the template must supply
-        /// it before any text or focus change.
+        /// Template part "waterMark"; CheckText does nothing until the template has supplied it.
         /// </summary>
         private ContentControl watermark;
         private TextBlock txtCount;
@@ -150,7 +149,8 @@ namespace ZALDATIA
                     return;
                 }
 
-                this.txtCount.Text = string.Format("{0}/{1}", this.Text.Length, this.TextMaxLength);
+                if (this.txtCount != null)
+                    this.txtCount.Text = string.Format("{0}/{1}", this.Text.Length, this.TextMaxLength);
             }
         }
 
@@ -158,6 +158,9 @@ namespace ZALDATIA
 
         private void CheckText()
         {
+            // Before the template is applied there is no watermark yet; OnApplyTemplate checks again.
+            if (this.watermark == null)
+                return;
 
             // The watermark shows only when the box is empty and unfocused; any text or focus
             // hides it.

@@ -87,6 +87,17 @@ namespace ZALDATIA.Tests
             return own;
         }
 
+        /// <summary>Points the app at a port where nothing listens; returns the address it had.</summary>
+        protected static string OutOfReach()
+        {
+            string url = (string)SystemConfig.data["service_url"];
+            var dead = new TcpListener(IPAddress.Loopback, 0);
+            dead.Start();
+            SystemConfig.data["service_url"] = "127.0.0.1:" + ((IPEndPoint)dead.LocalEndpoint).Port;
+            dead.Stop();
+            return url;
+        }
+
         protected static string Reply(string status, string body)
         {
             return "HTTP/1.1 " + status + "\r\nContent-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body;

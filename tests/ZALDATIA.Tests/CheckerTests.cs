@@ -21,7 +21,9 @@ namespace ZALDATIA.Tests
         [InlineData("张三", Checker.RET_OK)]
         [InlineData("abcd", Checker.RET_OK)]
         [InlineData("abcdefghijklmno", Checker.RET_LENGTH_MAX)]
-        public void Nickname_counts_chinese_as_two_for_the_lower_bound_only(string val, int code)
+        [InlineData("一二三四五六七", Checker.RET_OK)]
+        [InlineData("一二三四五六七八", Checker.RET_LENGTH_MAX)]
+        public void Nickname_counts_chinese_as_two(string val, int code)
         {
             Assert.Equal(code, Checker.check(Checker.TYPE_NICKNAME, val).ERR_CODE);
         }

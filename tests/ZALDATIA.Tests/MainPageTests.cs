@@ -111,6 +111,9 @@ namespace ZALDATIA.Tests
         {
             Place(User("bob@b.com", "bobby").Sess, "Cafe", 31.2);
             SignUp("amy@b.com", "amyamy");
+            // refresh while waiting: the wait starts again, once
+            Phone.Run(1.5);
+            Phone.AppBar(0);
             Assert.False(Phone.RunUntil(() => Phone.Shows("暂时无法获取位置信息"), 27));
             WaitFor("暂时无法获取位置信息");
             Phone.Gps(31.2, 121.5);

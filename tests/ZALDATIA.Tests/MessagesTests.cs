@@ -58,6 +58,16 @@ namespace ZALDATIA.Tests
             Phone.Tap("txtComment");
             Assert.False(Phone.Tap("确认"));
             Phone.Type("txtComment", "nice place");
+            // with the server out of reach, a retry and then no more: the text stays in the box
+            string url = OutOfReach();
+            Phone.Messages.Clear();
+            Phone.Answers.Enqueue(MessageBoxResult.OK);
+            Phone.Answers.Enqueue(MessageBoxResult.Cancel);
+            Phone.Tap("确认");
+            Assert.True(Phone.RunUntil(() => Phone.Messages.Count == 3));
+            Assert.True(Phone.Shows("[nice place]  #txtComment"), Phone.Screen());
+            SystemConfig.data["service_url"] = url;
+            Phone.Tap("txtComment");
             Phone.Tap("确认");
             WaitFor("评论成功");
             Phone.Back();
@@ -69,6 +79,11 @@ namespace ZALDATIA.Tests
             Phone.Tap("nice place");
             WaitFor(typeof(Concern.ReplyComment));
             Phone.Type("txtReply", "thanks");
+            OutOfReach();
+            Phone.Answers.Enqueue(MessageBoxResult.Cancel);
+            Phone.Tap("回复");
+            Assert.True(Phone.RunUntil(() => Phone.Shows("[thanks]  #txtReply")), Phone.Screen());
+            SystemConfig.data["service_url"] = url;
             Phone.Tap("回复");
             WaitFor("回消息成功");
             Phone.Back();

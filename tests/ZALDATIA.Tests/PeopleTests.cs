@@ -133,6 +133,10 @@ namespace ZALDATIA.Tests
             Assert.True(Phone.Tap("加关注"));
             WaitFor("加关注成功");
             Assert.True(Phone.Shows("已关注") && Phone.Shows("2 取消关注"));
+            Phone.Deactivate();
+            Phone.Activate();
+            WaitFor("#txtUserName");
+            Assert.True(Phone.Shows("已关注") && Phone.Shows("2 取消关注"));
             Phone.Tap("签到");
             WaitFor(typeof(Concern.User));
             WaitFor("Bob@咖啡馆签到");

@@ -157,6 +157,11 @@ namespace ZALDATIA.Tests
             Phone.Tap("休闲娱乐");
             Phone.Tap("咖啡厅");
             Assert.True(Phone.Shows("[咖啡厅]  #txtType"));
+            // another parent tapped, then backed out of: the picked pair stays
+            Phone.Tap("txtType");
+            Phone.Tap("美食餐饮");
+            Phone.Back();
+            Phone.Back();
             Phone.AppBar(0);
             Assert.Equal("名称不能超过20字!", Phone.Messages.Last());
             Phone.Type("txtName", "街角咖啡");

@@ -76,6 +76,11 @@ namespace ZALDATIA.Tests
             Phone.Menu(1);
             WaitFor(typeof(LoginPage));
             Assert.True(Phone.Shows(id + "@x.com"));
+            // the remembered password is in its box
+            Phone.Tap("btnLogin");
+            WaitFor(typeof(MainPage));
+            Phone.Menu(1);
+            WaitFor(typeof(LoginPage));
             Phone.Type("txtLoginPwd", "wrong");
             Phone.Tap("btnLogin");
             Assert.True(Phone.RunUntil(() => Phone.Messages.Contains("提示: 邮箱或密码输入有误，请重新输入！")));
@@ -134,10 +139,7 @@ namespace ZALDATIA.Tests
         [Fact]
         public void A_sign_in_that_times_out_asks_to_retry()
         {
-            var dead = new TcpListener(IPAddress.Loopback, 0);
-            dead.Start();
-            SystemConfig.data["service_url"] = "127.0.0.1:" + ((IPEndPoint)dead.LocalEndpoint).Port;
-            dead.Stop();
+            OutOfReach();
             Launch();
             Phone.Answers.Enqueue(MessageBoxResult.OK);
             Phone.Answers.Enqueue(MessageBoxResult.Cancel);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 using ZALDATIA;
 
@@ -61,6 +62,14 @@ namespace ZALDATIA.Tests
         public void Chinese_characters_count_two()
         {
             Assert.Equal(4, Utils.get_chinese_string_length("ab张"));
+        }
+
+        [Fact]
+        public void StringCut_shortens_a_single_long_part()
+        {
+            var tb = new System.Windows.Controls.TextBlock();
+            tb.StringCut("abcdefghijklmnopqrstuvwxyz0123");
+            Assert.Equal("abcdefghijklmnopqrstu…", ((System.Windows.Documents.Run)tb.Inlines.Single()).Text);
         }
 
         [Fact]

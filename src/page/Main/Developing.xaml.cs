@@ -393,7 +393,7 @@ namespace ZALDATIA.Pages.Main.Place
             // Forms this accepts include 11 digits, a bare 7–8 digit number, a 3–4 digit area code
             // plus a hyphen and 7–8 digits, and either of those followed by a hyphen and a 1–4
             // digit extension. Examples: 12345678901, 010-12345678, 0755-1234567-123.
-            string pattern = "((\\d{11})|^((\\d{7,8})|(\\d{4}|\\d{3})-(\\d{7,8})|(\\d{4}|\\d{3})-(\\d{7,8})-(\\d{4}|\\d{3}|\\d{2}|\\d{1})|(\\d{7,8})-(\\d{4}|\\d{3}|\\d{2}|\\d{1}))$)";
+            string pattern = "^((\\d{11})|((\\d{7,8})|(\\d{4}|\\d{3})-(\\d{7,8})|(\\d{4}|\\d{3})-(\\d{7,8})-(\\d{4}|\\d{3}|\\d{2}|\\d{1})|(\\d{7,8})-(\\d{4}|\\d{3}|\\d{2}|\\d{1})))$";
             Regex regex = new Regex(pattern);
             if (!regex.IsMatch(txtPhoneNumber.Text))
             {
@@ -488,9 +488,8 @@ namespace ZALDATIA.Pages.Main.Place
             {
                 gridPoiTypeChild.Visibility = Visibility.Visible;
                 PoiType type = poiTypeParentList.SelectedItem as PoiType;
-                // The parent id is stored as soon as a parent is tapped, before any subcategory is
-                // picked.
-                VAR("typeID", type.id);
+                // The parent id is stored only with a subcategory picked under it, so backing out
+                // keeps the earlier pair.
                 txtpoiTypeChild.Text = type.msg;
                 // The filter runs on the fixed child list every time a parent is chosen. A parent
                 // with no matching entries would show an empty list.
@@ -513,6 +512,7 @@ namespace ZALDATIA.Pages.Main.Place
             if (poiTypeChildList.SelectedItem != null)
             {
                 PoiType type = poiTypeChildList.SelectedItem as PoiType;
+                VAR("typeID", type.parentId);
                 VAR("subTypeID", type.id);
                 // Filling txtType raises TextChanged, which can enable Save and stores the fields
                 // through field_Changed.

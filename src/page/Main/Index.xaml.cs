@@ -484,9 +484,8 @@ namespace ZALDATIA.Pages.Main {
             var nearbyFeeds = VAR("feeds") as List<object>;
             if (nearbyFeeds != null) {
                 foreach (Dictionary<string, object> feed in nearbyFeeds) {
-                    // On reload the mere presence of a "top" key sends a feed to the pinned slot,
-                    // whatever its value.
-                    if (!feed.ContainsKey("top"))
+                    // As on the first load, only a "top" value of "1" sends a feed to the pinned slot.
+                    if (!(feed.ContainsKey("top") && feed["top"].ToString() == "1"))
                     {
                         stackPanelConcern.AddChild(
                             CreateElement(
@@ -576,7 +575,9 @@ namespace ZALDATIA.Pages.Main {
             }
             else {
                 //每秒获取一次定位，30秒后超时,出提示"未获取到定位信息"
-
+                // A wait still running (refresh pressed again) is stopped before its field is replaced.
+                if (this.timer != null)
+                    this.timer.Stop();
                 this.timer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(1) };
                 this.timecount = 0;
                 timer_pagecount = Utils.get_page_counter();

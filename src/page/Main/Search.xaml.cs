@@ -163,7 +163,7 @@ namespace ZALDATIA.Pages.Main.Place
 
         private void hyperlinkButtonDeleloping_Click(object sender, RoutedEventArgs e)
         {
-            NavigateTo("/page/Main/Developing.xaml?DevelopeName=" + txtSearch.Text);
+            NavigateTo("/page/Main/Developing.xaml?DevelopeName=" + Uri.EscapeDataString(txtSearch.Text));
         }
 
 

@@ -41,6 +41,7 @@ namespace ZALDATIA.Pages.Main.Concern
                 stream = e.Result;
                 BitmapImage image = new BitmapImage();
                 image.SetSource(stream);
+                stream.Close();
                 img.Source = image;
             }
             loadingIndicator.StopAnimation();

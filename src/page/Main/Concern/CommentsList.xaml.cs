@@ -205,6 +205,7 @@ namespace ZALDATIA.Pages.Main.Concern
             {
                 if (MessageBox.Show("连接超时，是否重试？", "确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
+                    this.txtComment.Text = sendComment.cmtContent as string;
                     SendComment();
                     return;
                 }
@@ -219,6 +220,8 @@ namespace ZALDATIA.Pages.Main.Concern
                     InsertFirstChild(sendComment);
                 }
             }
+            else
+                this.txtComment.Text = sendComment.cmtContent as string;
             CloseProgressBar();
         }
 

@@ -155,7 +155,10 @@ namespace ZALDATIA.Pages.Main.Concern
                 ShowState("加关注成功");
                 SetUserAttenQueue("1");
                 userInfo.attenRt = "1";
+                userInfo.OriginalData["attenRt"] = "1";
             }
+            else
+                SetAttenIcon(userInfo.attenRt.ToString() == "1");
             CloseProgressBar();
 
 
@@ -186,17 +189,21 @@ namespace ZALDATIA.Pages.Main.Concern
                 this.ShowState("取消关注成功");
                 SetUserAttenQueue("0");
                 userInfo.attenRt = "0";
+                userInfo.OriginalData["attenRt"] = "0";
             }
+            else
+                SetAttenIcon(userInfo.attenRt.ToString() == "1");
             CloseProgressBar();
         }
 
         private void SetAttenIcon(bool isConcern)
         {
-            // For these two IDs the button at index 2 is removed and the panel is always shown,
-            // whatever isConcern is.
+            // For these two IDs the button at index 2 is removed (once) and the panel is always
+            // shown, whatever isConcern is.
             if (GET("userID") as string == "10001" || GET("userID") as string == "10002")
             {
-                ApplicationBar.Buttons.RemoveAt(2);
+                if (ApplicationBar.Buttons.Count > 2)
+                    ApplicationBar.Buttons.RemoveAt(2);
                 panelConcern.Visibility = Visibility.Visible;
                 return;
             }
@@ -220,7 +227,7 @@ namespace ZALDATIA.Pages.Main.Concern
         {
             if (userInfo != null)
             {
-                string routingStr = "/page/Main/Concern/SendMessage.xaml?userID=" + userInfo.userID + "&userName=" + userInfo.nickName ;
+                string routingStr = "/page/Main/Concern/SendMessage.xaml?userID=" + userInfo.userID + "&userName=" + Uri.EscapeDataString(userInfo.nickName.ToString());
                 NavigateTo(routingStr, null);
             }
         }
@@ -232,7 +239,7 @@ namespace ZALDATIA.Pages.Main.Concern
             if (userInfo != null)
             {
                 // The Tag of the tapped element chooses which list the User page opens.
-                string routingStr = "/page/Main/Concern/User.xaml?pg=" + (item.Tag as string) + "&userName=" + userInfo.nickName + "&userID=" + userInfo.userID;
+                string routingStr = "/page/Main/Concern/User.xaml?pg=" + (item.Tag as string) + "&userName=" + Uri.EscapeDataString(userInfo.nickName.ToString()) + "&userID=" + userInfo.userID;
                 NavigateTo(routingStr, null);
             }
 
@@ -273,6 +280,7 @@ namespace ZALDATIA.Pages.Main.Concern
             // The entry is keyed by the userID from the query string, with "1" for followed and
             // "0" for not followed.
             userAttenQueue[GET("userID") as string] = atten;
+            SESSION("UserAttenQueue", userAttenQueue);
         }
 
 

@@ -145,6 +145,8 @@ namespace ZALDATIA.Pages.Main.Concern
                         NavigationService.GoBack();
                     }
                 }
+                else
+                    txtReply.Text = sendComment.cmtContent as string;
             }
         }
 

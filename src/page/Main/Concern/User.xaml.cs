@@ -357,8 +357,8 @@ namespace ZALDATIA.Pages.Main.Concern
             }
             // The page counter is stored separately from the row count and advanced before the
             // request is sent. A retry after a failed load therefore asks for the next number, not
-            // the same page again.
-            Int32 pagenum = Int32.Parse(this.VAR("ActionList_pagenum").ToString());
+            // the same page again. A counter never stored, as before the tab's first load, reads 0.
+            Int32 pagenum = Utils.intval(this.VAR("ActionList_pagenum"));
             param["page"] = pagenum;
             this.VAR("ActionList_pagenum", pagenum += 1);
             // Check-ins page by cursor as well as by page number. An empty list sends 0 for both

@@ -97,6 +97,7 @@ namespace ZALDATIA.page.Main.My
             if (this.imgStream != null)
             {
                 this.InitialImg(this.imgStream);
+                this.imgStream.Close();
             }
         }
 

@@ -568,8 +568,8 @@ namespace ZALDATIA.Pages.Main.My
             }
             // The feed tab counts pages itself instead of deriving them from the list length. The
             // stored number is sent and then advanced, so the first request sends page 0, the next
-            // page 1, and so on. index_0_first_load must reset it to 0 before the first call.
-            var pagenum = int.Parse(VAR("ActionList_pagenum").ToString());
+            // page 1, and so on. index_0_first_load resets it to 0; one never stored reads 0 too.
+            var pagenum = Utils.intval(VAR("ActionList_pagenum"));
             param["page"] = pagenum;
             VAR("ActionList_pagenum", ++pagenum);
 
@@ -1020,6 +1020,8 @@ namespace ZALDATIA.Pages.Main.My
                         this.ShowState("加关注成功");
                         this.CloseProgressBar();
                     }
+                    else
+                        this.CloseProgressBar();
                 });
             });
         }

@@ -483,8 +483,7 @@ namespace ZALDATIA.Pages.Main.Place
         {
             if (currentPoi != null)
             {
-                // The place name goes into the query string as it is, without encoding.
-                NavigateTo("/page/Main/Place/WriteRecord.xaml?poiID=" + GET("poiID") + "&poiName=" + currentPoi.poiName);
+                NavigateTo("/page/Main/Place/WriteRecord.xaml?poiID=" + GET("poiID") + "&poiName=" + Uri.EscapeDataString(Convert.ToString(currentPoi.poiName)));
             }
         }
 
@@ -493,7 +492,7 @@ namespace ZALDATIA.Pages.Main.Place
         {
             if (currentPoi != null)
             {
-                NavigateTo("/page/Main/Place/WritePhotoDescription.xaml?poiID=" + GET("poiID") + "&poiName=" + currentPoi.poiName);
+                NavigateTo("/page/Main/Place/WritePhotoDescription.xaml?poiID=" + GET("poiID") + "&poiName=" + Uri.EscapeDataString(Convert.ToString(currentPoi.poiName)));
             }
         }
 

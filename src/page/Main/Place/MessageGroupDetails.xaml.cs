@@ -170,7 +170,7 @@ namespace ZALDATIA.Pages.Main.Place
 
         private void listBoxMessageGroupDetail_BeginLoadData(object sender, EventArgs e)
         {
-            if (VAR("MessageGroupDetailList_no_next") as string != "1")
+            if (!IsBusy && VAR("MessageGroupDetailList_no_next") as string != "1")
             {
                 GetMessageGroupDetailList();
             }
@@ -216,12 +216,11 @@ namespace ZALDATIA.Pages.Main.Place
                 ObservableCollection<MessageGroupDetail> ItemsSource = listBoxMessageGroupDetail.ItemsSource as ObservableCollection<MessageGroupDetail>;
                 MessageGroupDetail item = QKClassHelp.Create<MessageGroupDetail>(data);
                 item.Dock = (item.recvID.ToString() != UserId) ? Dock.Right : Dock.Left;
-                // The list shows the newest message first, so a sent message goes to the top. The
-                // cached raw list only gets it appended at the end, so cached order and display
-                // order differ after a send.
+                // The list shows the newest message first, so a sent message goes to the top, in
+                // the cached raw list as on the screen.
                 ItemsSource.Insert(0,item);
                 List<object> MessageGroupDetailList = VAR("MessageGroupDetailList") as List<object>;
-                MessageGroupDetailList.Add(data);
+                MessageGroupDetailList.Insert(0, data);
                 ShowState("发消息成功");
             }
         }
