@@ -145,6 +145,10 @@ namespace ZALDATIA.Tests
             Assert.False(Phone.Shows("正在加载"));
             Phone.Back();
             WaitFor("rec21");
+            // once the big photo is closed, a feed's comments open again
+            Phone.Tap("评论");
+            WaitFor(typeof(ZALDATIA.Pages.Main.Concern.CommentsList));
+            Phone.Back();
             Phone.Pivot(0);
             Phone.Tap("Cafe");
             WaitFor(typeof(ZALDATIA.Pages.Main.Place.Index));
