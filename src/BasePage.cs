@@ -22,9 +22,6 @@ namespace ZALDATIA
         protected const int STATUS_FIRST_LOAD = 1;
         protected const int STATUS_BACK_LOAD = 2;
         protected const int STATUS_REACTIVE_LOAD = 3;
-        protected const int PAGE_LOAD_STATUS_FIRST = STATUS_FIRST_LOAD;
-        protected const int PAGE_LOAD_STATUS_BACK = STATUS_BACK_LOAD;
-        protected const int PAGE_LOAD_STATUS_REACTIVE = STATUS_REACTIVE_LOAD;
         public NavigationContext NavigationContext { get; private set; }
         public BasePage()
         {

@@ -37,11 +37,11 @@ namespace ZALDATIA.Pages {
             if (index == 0)
             {
                 borderRegister.Visibility = System.Windows.Visibility.Collapsed;
-                if(status == 1){
+                if(status == STATUS_FIRST_LOAD){
                     index_0_first_load();
-                } else if(status == 3){
+                } else if(status == STATUS_REACTIVE_LOAD){
                     index_0_reactive_load();
-                } else if(status == 2){
+                } else if(status == STATUS_BACK_LOAD){
                     index_0_back_load();
                 } else {
                     Utils.app_die();
@@ -50,11 +50,11 @@ namespace ZALDATIA.Pages {
             else if (index == 1)
             {
                 borderRegister.Visibility = System.Windows.Visibility.Visible;
-                if(status == 1){
+                if(status == STATUS_FIRST_LOAD){
                     index_1_first_load();
-                } else if(status == 3){
+                } else if(status == STATUS_REACTIVE_LOAD){
                     index_1_reactive_load();
-                } else if(status == 2){
+                } else if(status == STATUS_BACK_LOAD){
                     index_1_back_load();
                 } else {
                     Utils.app_die();

@@ -25,15 +25,15 @@ namespace ZALDATIA.Pages.LoginAndRegister
         {
             if (index == 0)
             {
-                if (status == PageLoadType.ORIGINAL)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_0_first_load();
                 }
-                else if (status == PageLoadType.REDIRECT)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_0_reactive_load();
                 }
-                else if (status == PageLoadType.BACK)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_0_back_load();
                 }

@@ -23,11 +23,11 @@ namespace ZALDATIA.Pages.LoginAndRegister
         {
             if (index == 0)
             {
-                if (status == 1)
+                if (status == STATUS_FIRST_LOAD)
                     index_0_first_load();
-                else if (status == 3)
+                else if (status == STATUS_REACTIVE_LOAD)
                     index_0_reactive_load();
-                else if (status == 2)
+                else if (status == STATUS_BACK_LOAD)
                     index_0_back_load();
                 else
                     Utils.app_die();

@@ -25,9 +25,9 @@ namespace ZALDATIA.Pages.LoginAndRegister
         {
             if (index == 0)
             {
-                if (status == 1)
+                if (status == STATUS_FIRST_LOAD)
                     index_0_first_load();
-                else if (status != 3 && status != 2)
+                else if (status != STATUS_REACTIVE_LOAD && status != STATUS_BACK_LOAD)
                     Utils.app_die();
             }
             else

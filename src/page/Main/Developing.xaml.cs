@@ -322,7 +322,7 @@ namespace ZALDATIA.Pages.Main.Place
         {
             base.OnPageLoad(status, pivot_index);
 
-            if (status == 1)
+            if (status == STATUS_FIRST_LOAD)
             {
                 // A missing or non-string DevelopeName becomes an empty name rather than null.
                 // txtName.Text is then always a string for the Length checks in Validate.
@@ -332,7 +332,7 @@ namespace ZALDATIA.Pages.Main.Place
 
 
             }
-            else if (status == 3)
+            else if (status == STATUS_REACTIVE_LOAD)
             {
                 // Restores what was typed before, instead of prefilling the name.
                 reload_field();

@@ -239,16 +239,16 @@ namespace ZALDATIA.Pages.Main {
         /// </summary>
         protected override void OnPageLoad(int status, int index) {
             if (index == 0) {
-                if (status == 1) {
+                if (status == STATUS_FIRST_LOAD) {
                     //首次浏览页面时调用：加载数据
                     SetApplicationBarButtons(btnRefresh, btnSearch);
                     index_0_first_load();
                 }
-                else if (status == 3) {
+                else if (status == STATUS_REACTIVE_LOAD) {
                     //Tab项内跳转回来时调用：重新加载数据
                     index_0_reactive_load();
                 }
-                else if (status == 2) {
+                else if (status == STATUS_BACK_LOAD) {
                     //通过导航后退按钮返回时调用：重建界面
                     SetApplicationBarButtons(btnRefresh, btnSearch);
                     index_0_back_load();
@@ -258,16 +258,16 @@ namespace ZALDATIA.Pages.Main {
                 }
             }
             else if (index == 1) {
-                if (status == 1) {
+                if (status == STATUS_FIRST_LOAD) {
                     //首次浏览页面时调用：加载数据
                     SetApplicationBarButtons(btnRefresh);
                     index_1_first_load();
                 }
-                else if (status == 3) {
+                else if (status == STATUS_REACTIVE_LOAD) {
                     //Tab项内跳转回来时调用：重新加载数据
                     index_1_reactive_load();
                 }
-                else if (status == 2) {
+                else if (status == STATUS_BACK_LOAD) {
                     SetApplicationBarButtons(btnRefresh);
                     index_1_back_load();
                     //通过导航后退按钮返回时调用：重建界面
@@ -277,16 +277,16 @@ namespace ZALDATIA.Pages.Main {
                 }
             }
             else if (index == 2) {
-                if (status == 1) {
+                if (status == STATUS_FIRST_LOAD) {
                     //首次浏览页面时调用：加载数据
                     SetApplicationBarButtons(btnRefresh);
                     index_2_first_load();
                 }
-                else if (status == 3) {
+                else if (status == STATUS_REACTIVE_LOAD) {
                     //Tab项内跳转回来时调用：重新加载数据
                     index_2_reactive_load();
                 }
-                else if (status == 2) {
+                else if (status == STATUS_BACK_LOAD) {
                     SetApplicationBarButtons(btnRefresh);
                 }
                 else {

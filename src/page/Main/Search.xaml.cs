@@ -13,7 +13,6 @@ namespace ZALDATIA.Pages.Main.Place
 {
     public partial class Search : BasePage
     {
-        enum Index { index_0 = 0 }
         /// <summary>
         /// Sent as the result count for each search request.
         /// </summary>
@@ -33,17 +32,17 @@ namespace ZALDATIA.Pages.Main.Place
         protected override void OnPageLoad(int status, int index)
         {
             // 热门地点
-            if (index == (int)Index.index_0)
+            if (index == 0)
             {
-                if (status == (int)PageStatus.FirstLoad)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_0_first_load();
                 }
-                else if (status == (int)PageStatus.Reactive)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_0_reactive_load();
                 }
-                else if (status == (int)PageStatus.Back)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_0_back_load();
                 }

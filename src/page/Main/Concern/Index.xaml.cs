@@ -36,14 +36,14 @@ namespace ZALDATIA.Pages.Main.Concern
         protected override void OnPageLoad(int status, int pivot_index)
         {
             base.OnPageLoad(status, pivot_index);
-            if (status == 1)
+            if (status == STATUS_FIRST_LOAD)
             {
                 Dictionary<string, object> userIDParam = new Dictionary<string, object>();
                 userIDParam["userID"] = GET("userID");
                 this.ShowProgressBar("正在加载用户信息...");
                 WebApi.Instance.getUser(userIDParam, on_getUser);
             }
-            else if (status == 3)
+            else if (status == STATUS_REACTIVE_LOAD)
             {
                 Index_0_reactive_load();
             }

@@ -52,15 +52,15 @@ namespace ZALDATIA.Pages.Main.Concern
 
             gridComment.DataContext = cmt;
 
-            if (status == (int)PageStatus.FirstLoad)
+            if (status == STATUS_FIRST_LOAD)
             {
                 return;
             }
-            else if (status == (int)PageStatus.Reactive)
+            else if (status == STATUS_REACTIVE_LOAD)
             {
                 return;
             }
-            else if (status == (int)PageStatus.Back)
+            else if (status == STATUS_BACK_LOAD)
             {
                 return;
             }

@@ -40,37 +40,37 @@ namespace ZALDATIA.Pages.Main.Concern
             this.pivot.Title = this.GET("userName");
             if (index == 0)
             {
-                if (status == 1) this.index_0_first_load();
-                else if (status == 3) this.index_0_reactive_load();
-                else if (status == 2) this.index_0_back_load();
+                if (status == STATUS_FIRST_LOAD) this.index_0_first_load();
+                else if (status == STATUS_REACTIVE_LOAD) this.index_0_reactive_load();
+                else if (status == STATUS_BACK_LOAD) this.index_0_back_load();
                 else Utils.app_die();
             }
             else if (index == 1)
             {
-                if (status == 1) this.index_1_first_load();
-                else if (status == 3) this.index_1_reactive_load();
-                else if (status == 2) this.index_1_back_load();
+                if (status == STATUS_FIRST_LOAD) this.index_1_first_load();
+                else if (status == STATUS_REACTIVE_LOAD) this.index_1_reactive_load();
+                else if (status == STATUS_BACK_LOAD) this.index_1_back_load();
                 else Utils.app_die();
             }
             else if (index == 2)
             {
-                if (status == 1) this.index_2_first_load();
-                else if (status == 3) this.index_2_reactive_load();
-                else if (status == 2) this.index_2_back_load();
+                if (status == STATUS_FIRST_LOAD) this.index_2_first_load();
+                else if (status == STATUS_REACTIVE_LOAD) this.index_2_reactive_load();
+                else if (status == STATUS_BACK_LOAD) this.index_2_back_load();
                 else Utils.app_die();
             }
             else if (index == 3)
             {
-                if (status == 1) this.index_3_first_load();
-                else if (status == 3) this.index_3_reactive_load();
-                else if (status == 2) this.index_3_back_load();
+                if (status == STATUS_FIRST_LOAD) this.index_3_first_load();
+                else if (status == STATUS_REACTIVE_LOAD) this.index_3_reactive_load();
+                else if (status == STATUS_BACK_LOAD) this.index_3_back_load();
                 else Utils.app_die();
             }
             else if (index == 4)
             {
-                if (status == 1) this.index_4_first_load();
-                else if (status == 3) this.index_4_reactive_load();
-                else if (status == 2) this.index_4_back_load();
+                if (status == STATUS_FIRST_LOAD) this.index_4_first_load();
+                else if (status == STATUS_REACTIVE_LOAD) this.index_4_reactive_load();
+                else if (status == STATUS_BACK_LOAD) this.index_4_back_load();
                 else Utils.app_die();
             }
         }

@@ -36,11 +36,11 @@ namespace ZALDATIA.page.Main.My
             base.OnPageLoad(status, pivot_index);
             // Status 1 opens the chooser; status 3 goes back when no photo came from it, so the
             // user is not left on an empty page.
-            if (status == 1)
+            if (status == STATUS_FIRST_LOAD)
             {
                 this.ShowPhotoChooserTask();
             }
-            else if (status == 3)
+            else if (status == STATUS_REACTIVE_LOAD)
             {
                 if (this.imgStream == null)
                 {

@@ -144,15 +144,15 @@ namespace ZALDATIA.Pages.Main.My
             pivot.Title = GET("userName");
             if (pivot_index == 0)
             {
-                if (status == PAGE_LOAD_STATUS_FIRST)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_0_first_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_REACTIVE)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_0_reactive_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_BACK)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_0_back_load();
                 }
@@ -163,15 +163,15 @@ namespace ZALDATIA.Pages.Main.My
             }
             else if (pivot_index == 1)
             {
-                if (status == PAGE_LOAD_STATUS_FIRST)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_1_first_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_REACTIVE)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_1_reactive_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_BACK)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_1_back_load();
                 }
@@ -183,15 +183,15 @@ namespace ZALDATIA.Pages.Main.My
             else if (pivot_index == 2)
             {
 
-                if (status == PAGE_LOAD_STATUS_FIRST)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_2_first_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_REACTIVE)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_2_reactive_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_BACK)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_2_back_load();
                 }
@@ -203,15 +203,15 @@ namespace ZALDATIA.Pages.Main.My
             }
             else if (pivot_index == 3)
             {
-                if (status == PAGE_LOAD_STATUS_FIRST)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_3_first_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_REACTIVE)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_3_reactive_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_BACK)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_3_back_load();
                 }
@@ -222,15 +222,15 @@ namespace ZALDATIA.Pages.Main.My
             }
             else if (pivot_index == 4)
             {
-                if (status == PAGE_LOAD_STATUS_FIRST)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_4_first_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_REACTIVE)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_4_reactive_load();
                 }
-                else if (status == PAGE_LOAD_STATUS_BACK)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_4_back_load();
                 }

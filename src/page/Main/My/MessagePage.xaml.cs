@@ -106,15 +106,15 @@ namespace ZALDATIA.Pages.Main.Place
 
             if (pivot_index == 0)
             {
-                if (status == PageLoadType.ORIGINAL)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_0_first_load();
                 }
-                else if (status == PageLoadType.REDIRECT)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_0_reactive_load();
                 }
-                else if (status == PageLoadType.BACK)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_0_back_load();
                 }
@@ -125,15 +125,15 @@ namespace ZALDATIA.Pages.Main.Place
             }
             else if (pivot_index == 1)
             {
-                if (status == PageLoadType.ORIGINAL)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_1_first_load();
                 }
-                else if (status == PageLoadType.REDIRECT)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_1_reactive_load();
                 }
-                else if (status == PageLoadType.BACK)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_1_back_load();
                 }

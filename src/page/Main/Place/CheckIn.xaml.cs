@@ -38,17 +38,17 @@ namespace ZALDATIA.Pages.Main.Place
         {
             if (index == 0)
             {
-                if (status == 1)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     this.index_0_first_load();
                 }
 
-                else if (status == 3)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     this.index_0_reactive_load();
                 }
 
-                else if (status == 2)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     this.index_0_back_load();
                 }

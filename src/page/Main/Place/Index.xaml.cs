@@ -126,15 +126,15 @@ namespace ZALDATIA.Pages.Main.Place
             }
             // Status 1 is a first load, 3 is a reactive load and 2 is a return by going back. Any
             // other value ends the app.
-            if (status == 1)
+            if (status == STATUS_FIRST_LOAD)
             {
                 index_1_first_load();
             }
-            else if (status == 3)
+            else if (status == STATUS_REACTIVE_LOAD)
             {
                 index_1_reactive_load();
             }
-            else if (status == 2)
+            else if (status == STATUS_BACK_LOAD)
             {
                 index_1_back_load();
             }

@@ -36,15 +36,15 @@ namespace ZALDATIA.Pages.Main.Place
             pItemMessage.Header = ((Dictionary<string, object>)(this.NavigationContext.Param))["nickName"];
             if (pivot_index == 0)
             {
-                if (status == 1)
+                if (status == STATUS_FIRST_LOAD)
                 {
                     index_0_first_load();
                 }
-                else if (status == 3)
+                else if (status == STATUS_REACTIVE_LOAD)
                 {
                     index_0_reactive_load();
                 }
-                else if (status == 2)
+                else if (status == STATUS_BACK_LOAD)
                 {
                     index_0_back_load();
                 }
