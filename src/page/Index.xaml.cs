@@ -96,15 +96,15 @@ namespace ZALDATIA.Pages {
         private void login()
         {
             System.Collections.Generic.Dictionary<string, object> requestParam = new System.Collections.Generic.Dictionary<string, object>();
-            Checker.Result ret = Checker.check(5, this.txtLoginEmail.Text);
-            if (ret.ERR_CODE != 200)
+            Checker.Result ret = Checker.check(Checker.TYPE_SndaUserName, this.txtLoginEmail.Text);
+            if (ret.ERR_CODE != Checker.RET_OK)
             {
                 ShowMsg("邮箱" + ret.ERR_STR);
                 return;
             }
             requestParam["name"] = ret.VAL;
-            ret = Checker.check(2, this.txtLoginPwd.Password);
-            if (ret.ERR_CODE != 200)
+            ret = Checker.check(Checker.TYPE_PASSWORD, this.txtLoginPwd.Password);
+            if (ret.ERR_CODE != Checker.RET_OK)
             {
                 ShowMsg("密码" + ret.ERR_STR);
                 return;
@@ -197,22 +197,22 @@ namespace ZALDATIA.Pages {
         private void Register()
         {
             System.Collections.Generic.Dictionary<string, object> requestParam = new System.Collections.Generic.Dictionary<string, object>();
-            Checker.Result ret = Checker.check(5, this.txtRegisterEmail.Text);
-            if (ret.ERR_CODE != 200)
+            Checker.Result ret = Checker.check(Checker.TYPE_SndaUserName, this.txtRegisterEmail.Text);
+            if (ret.ERR_CODE != Checker.RET_OK)
             {
                 ShowMsg("邮箱" + ret.ERR_STR);
                 return;
             }
             requestParam["name"] = ret.VAL;
-            ret = Checker.check(2, this.txtRegisterPwd.Password);
-            if (ret.ERR_CODE != 200)
+            ret = Checker.check(Checker.TYPE_PASSWORD, this.txtRegisterPwd.Password);
+            if (ret.ERR_CODE != Checker.RET_OK)
             {
                 ShowMsg("密码" + ret.ERR_STR);
                 return;
             }
             requestParam["pwd"] = ret.VAL;
-            ret = Checker.check(3, this.txtRegisterNickname.Text);
-            if (ret.ERR_CODE != 200)
+            ret = Checker.check(Checker.TYPE_NICKNAME, this.txtRegisterNickname.Text);
+            if (ret.ERR_CODE != Checker.RET_OK)
             {
                 ShowMsg("昵称" + ret.ERR_STR);
                 return;

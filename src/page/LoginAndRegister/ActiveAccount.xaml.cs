@@ -80,7 +80,7 @@ namespace ZALDATIA.Pages.LoginAndRegister
             param["nickName"] = ret.VAL;
 
             // The first radio button checked sends "1", otherwise "0".
-            param["sex"] = (bool)(sex.IsChecked) == true ? "1" : "0";
+            param["sex"] = sex.IsChecked.Value ? "1" : "0";
             param["auto"] = 1;
 
 

@@ -81,31 +81,26 @@ namespace ZALDATIA.Pages.LoginAndRegister
         private void Login()
         {
             Dictionary<string, object> param = new Dictionary<string, object>();
-            string uName = null;
-            string pass = null;
 
             #region uName校验
 
-            Checker.Result checkResult = Checker.check(6, this.txtUserName.Text);
-            if (checkResult.ERR_CODE != 200)
+            Checker.Result checkResult = Checker.check(Checker.TYPE_SinaUserName, this.txtUserName.Text);
+            if (checkResult.ERR_CODE != Checker.RET_OK)
             {
                 ShowMsg("新浪微博帐号" + checkResult.ERR_STR);
                 return;
             }
-            uName = checkResult.VAL;
-            param["name"] = uName;
+            param["name"] = checkResult.VAL;
             #endregion
 
             #region pass校验
-            checkResult = Checker.check(2, this.txtPwd.Password);
-            if (checkResult.ERR_CODE != 200)
+            checkResult = Checker.check(Checker.TYPE_PASSWORD, this.txtPwd.Password);
+            if (checkResult.ERR_CODE != Checker.RET_OK)
             {
                 ShowMsg("密码" + checkResult.ERR_STR);
                 return;
             }
-            pass = checkResult.VAL;
-
-            param["pwd"] = pass;
+            param["pwd"] = checkResult.VAL;
             #endregion
 
             //是否自动登录
@@ -153,8 +148,7 @@ namespace ZALDATIA.Pages.LoginAndRegister
                 COOKIE("login_name", this.txtUserName.Text);
                 COOKIE("login_pass", this.txtPwd.Password);
                 string userId = (param["data"] as Dictionary<string, object>)["userID"] as string;
-                var welcomeShowed=COOKIE(userId);
-                if ( welcomeShowed != "0")
+                if (COOKIE(userId) != "0")
                 {
                     //显示过后修改显示标志
                     COOKIE(userId, "1");

@@ -57,15 +57,15 @@ namespace ZALDATIA.Pages.LoginAndRegister
             Dictionary<string, object> param = new Dictionary<string, object>();
 
             Checker.Result checkResult = Checker.check(Checker.TYPE_SndaUserName, this.txtUserName.Text);
-            if (checkResult.ERR_CODE != 200)
+            if (checkResult.ERR_CODE != Checker.RET_OK)
             {
                 ShowMsg("盛大通行证" + checkResult.ERR_STR);
                 return;
             }
             param["name"] = checkResult.VAL;
 
-            checkResult = Checker.check(2, this.txtPwd.Password);
-            if (checkResult.ERR_CODE != 200)
+            checkResult = Checker.check(Checker.TYPE_PASSWORD, this.txtPwd.Password);
+            if (checkResult.ERR_CODE != Checker.RET_OK)
             {
                 ShowMsg("密码" + checkResult.ERR_STR);
                 return;
