@@ -31,10 +31,10 @@ namespace ZALDATIA
 
         /// <summary>Identifies the NoticeDirection dependency property.</summary>
         public static readonly DependencyProperty NoticeDirectionProperty = DependencyProperty.Register("NoticeDirection", typeof(Dock), typeof(MessageTextBlock), new PropertyMetadata(Dock.Top, 
-            (DependencyObject e, DependencyPropertyChangedEventArgs s) =>
+            (DependencyObject d, DependencyPropertyChangedEventArgs e) =>
             {
-                var messageTextBlock = e as MessageTextBlock;
-                Dock dock = (Dock)s.NewValue;
+                var messageTextBlock = d as MessageTextBlock;
+                Dock dock = (Dock)e.NewValue;
                 // The state name is the enum name, so only Top and Bottom match declared template
                 // states; Left and Right move to no declared state.
                 VisualStateManager.GoToState(messageTextBlock, dock.ToString(), true);

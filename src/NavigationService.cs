@@ -8,9 +8,9 @@ namespace ZALDATIA
     public class NavigationService : DependencyObject
     {
         public static readonly DependencyProperty NavigateProperty =
-            DependencyProperty.RegisterAttached("Navigate", typeof(Uri), typeof(NavigationService), new PropertyMetadata(null, (e, s) =>
+            DependencyProperty.RegisterAttached("Navigate", typeof(Uri), typeof(NavigationService), new PropertyMetadata(null, (d, e) =>
             {
-                var u = e as UIElement;
+                var u = d as UIElement;
                 // Removed first, so a value set again does not add a second set of handlers.
                 u.ManipulationStarted -= u_ManipulationStarted;
                 u.ManipulationCompleted -= u_ManipulationCompleted;

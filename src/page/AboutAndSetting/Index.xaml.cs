@@ -50,9 +50,9 @@ namespace ZALDATIA.Pages.AboutAndSetting
             // Each call makes a new timer that closes the popup after 2 seconds and stops itself
             // on the first tick.
             var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
-            timer.Tick += (e, s) =>
+            timer.Tick += (s, e) =>
             {
-                DispatcherTimer t = e as DispatcherTimer;
+                DispatcherTimer t = s as DispatcherTimer;
                 t.Stop();
                 popupState.IsOpen = false;
             };

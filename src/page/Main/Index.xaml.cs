@@ -512,7 +512,7 @@ namespace ZALDATIA.Pages.Main {
                 // The no-network message is shown one second later from a timer rather than at
                 // once during the tab load.
                 DispatcherTimer networktimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(1) };
-                networktimer.Tick += (e, s) => {
+                networktimer.Tick += (s, e) => {
                     var msgs = (Dictionary<string, object>)SystemConfig.getData()["api_err_msg"];
                     var msg = msgs[((int)ENUM_NETWORK_ERR.UnConnect).ToString()] as string;
                     MessageBox.Show(msg);
@@ -539,7 +539,7 @@ namespace ZALDATIA.Pages.Main {
 
                             //声明一个计时器
                             DispatcherTimer timer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(1) };
-                            timer.Tick += (e, s) => {
+                            timer.Tick += (s, e) => {
                                 if (canShowMsg && MessageBox.Show("切客需要知道你的位置，是否允许打开定位服务？", "确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK) {
                                     VAR("hasOpen", "1");
                                     COOKIE("IsOpenLocation", "True");

@@ -240,9 +240,9 @@ namespace ZALDATIA.Pages.Main.Concern
                 Interval = TimeSpan.FromSeconds(2)
             };
 
-            DT.Tick += (e, s) =>
+            DT.Tick += (s, e) =>
             {
-                (e as System.Windows.Threading.DispatcherTimer).Stop();
+                (s as System.Windows.Threading.DispatcherTimer).Stop();
                 this.popupState.IsOpen = false;
             };
             this.popupState.IsOpen = true;

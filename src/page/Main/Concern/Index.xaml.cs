@@ -259,9 +259,9 @@ namespace ZALDATIA.Pages.Main.Concern
             {
                 Interval = TimeSpan.FromSeconds(2)
             };
-            time.Tick += (object e, EventArgs s) =>
+            time.Tick += (object s, EventArgs e) =>
             {
-                DispatcherTimer senderTimer = e as DispatcherTimer;
+                DispatcherTimer senderTimer = s as DispatcherTimer;
                 senderTimer.Stop();
                 this.popupState.IsOpen = false;
             };

@@ -786,9 +786,9 @@ namespace ZALDATIA.Pages.Main.Concern
             // popup 2 seconds later. A second call within that time resets the text, and the first
             // timer still closes the popup at its own time.
             DispatcherTimer _timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
-            _timer.Tick += (e, s) =>
+            _timer.Tick += (s, e) =>
             {
-                var theTimer = e as DispatcherTimer;
+                var theTimer = s as DispatcherTimer;
                 theTimer.Stop();
                 this.popupState.IsOpen = false;
             };

@@ -81,9 +81,9 @@ namespace ZALDATIA.Pages.Main.Place
 
             DispatcherTimer dt = new DispatcherTimer();
             dt.Interval = TimeSpan.FromSeconds(2);
-            dt.Tick += delegate(object e, EventArgs s)
+            dt.Tick += delegate(object s, EventArgs e)
             {
-                DispatcherTimer timer = e as DispatcherTimer;
+                DispatcherTimer timer = s as DispatcherTimer;
                 timer.Stop();
                 popupState.IsOpen = false;
             };
