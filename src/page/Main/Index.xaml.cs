@@ -116,8 +116,7 @@ namespace ZALDATIA.Pages.Main {
                     // list, and only when minPicUrls is a list; otherwise null is returned.
                     if ((minPicUrls is List<object>) && picUrlGroup == null) {
                         picUrlGroup = new PicUrlGroup();
-                        object minImgUrl = (minPicUrls as List<object>).FirstOrDefault();
-                        picUrlGroup.minPicUrl = minImgUrl;
+                        picUrlGroup.minPicUrl = (minPicUrls as List<object>).FirstOrDefault();
                         picUrlGroup.maxPicUrl = (maxPicUrls as List<object>).FirstOrDefault();
                     }
                     return picUrlGroup;
@@ -186,7 +185,7 @@ namespace ZALDATIA.Pages.Main {
         void Index_Loaded(object sender, RoutedEventArgs e) {
             // The session "User" entry must be a dictionary holding "userID"; the cookie keyed by
             // that ID equals "1" only until the privacy dialog has been shown once for this user.
-            string userID = (((System.Collections.Generic.IDictionary<string, object>)(Utils.session("User"))) as Dictionary<string, object>)["userID"] as string;
+            string userID = (Utils.session("User") as Dictionary<string, object>)["userID"] as string;
             if (COOKIE(userID) == "1") {
                 // The cookie is cleared before the dialog opens, so closing the app mid-dialog
                 // still counts as shown and the dialog never reappears.
@@ -301,7 +300,7 @@ namespace ZALDATIA.Pages.Main {
             VAR("UserInfo", null);
             index_2_reload_data();
             Dictionary<string, object> param = new Dictionary<string, object>();
-            param["userID"] = (((System.Collections.Generic.IDictionary<string, object>)(Utils.session("User"))) as Dictionary<string, object>)["userID"];
+            param["userID"] = (Utils.session("User") as Dictionary<string, object>)["userID"];
             ShowProgressBar("正在加载用户信息...");
             //重新获取用户信息
             gridUser.Visibility = Visibility.Visible;
@@ -393,7 +392,7 @@ namespace ZALDATIA.Pages.Main {
 
             index_1_reload_data();
 
-            GetNearbyAttenFeedList();
+            GetAttenFeedList();
 
 
         }
@@ -406,7 +405,7 @@ namespace ZALDATIA.Pages.Main {
 
         }
 
-        private void GetNearbyAttenFeedList() {
+        private void GetAttenFeedList() {
             stackPanelConcern.SetBusyFlag();
 
             Dictionary<string, object> param = new Dictionary<string, object>();
@@ -439,10 +438,10 @@ namespace ZALDATIA.Pages.Main {
             param["pageSize"] = 20;
 
             ShowProgressBar("正在加载数据...");
-            WebApi.Instance.getAttenFeedList(param, on_getNearbyAttenFeedList);
+            WebApi.Instance.getAttenFeedList(param, on_getAttenFeedList);
         }
 
-        void on_getNearbyAttenFeedList(Dictionary<string, object> param) {
+        void on_getAttenFeedList(Dictionary<string, object> param) {
             CloseProgressBar();
             if (CheckLoadedData(param)) {
                 // Every returned feed, pinned or not, is stored in the shared list so a tab reload
@@ -481,9 +480,9 @@ namespace ZALDATIA.Pages.Main {
 
         private void index_1_reload_data() {
 
-            var nearbyFeeds = VAR("feeds") as List<object>;
-            if (nearbyFeeds != null) {
-                foreach (Dictionary<string, object> feed in nearbyFeeds) {
+            var feeds = VAR("feeds") as List<object>;
+            if (feeds != null) {
+                foreach (Dictionary<string, object> feed in feeds) {
                     // As on the first load, only a "top" value of "1" sends a feed to the pinned slot.
                     if (!(feed.ContainsKey("top") && feed["top"].ToString() == "1"))
                     {
@@ -693,11 +692,11 @@ namespace ZALDATIA.Pages.Main {
         void listBoxAround_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             ListBox listBox = sender as ListBox;
             if (listBox.SelectedItem != null) {
-                var pois = listBox.SelectedItem as Poi;
+                var poi = listBox.SelectedItem as Poi;
                 // The selection is cleared before navigating so tapping the same place again
                 // raises SelectionChanged.
                 listBox.SelectedItem = null;
-                NavigateTo(new NavigateUri() { Uri = new Uri("/page/Main/Place/Index.xaml?poiID=" + pois.poiID, UriKind.Relative), Param = pois.OriginalData });
+                NavigateTo(new NavigateUri() { Uri = new Uri("/page/Main/Place/Index.xaml?poiID=" + poi.poiID, UriKind.Relative), Param = poi.OriginalData });
             }
         }
         private void btnRefresh_Click(object sender, EventArgs e) {
@@ -720,11 +719,11 @@ namespace ZALDATIA.Pages.Main {
         }
 
         private void StackPanel_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
-            var canvas = sender as Panel;
+            var panel = sender as Panel;
             if (userInfo != null) {
                 // The panel's Tag picks which section the profile page opens; nothing happens
                 // until user info has loaded.
-                NavigateTo("/page/Main/My/Index.xaml?pg=" + (canvas.Tag as string) + "&userName=" + userInfo.nickName
+                NavigateTo("/page/Main/My/Index.xaml?pg=" + (panel.Tag as string) + "&userName=" + userInfo.nickName
                     + "&userID=" + userInfo.userID);
             }
         }
@@ -733,8 +732,8 @@ namespace ZALDATIA.Pages.Main {
         ApplicationBarIconButton btnRefresh;
 
         void CreatePoiItem(Poi poi) {
-            DataTemplate data = this.Resources["template"] as DataTemplate;
-            var element = data.LoadContent() as Canvas;
+            DataTemplate template = this.Resources["template"] as DataTemplate;
+            var element = template.LoadContent() as Canvas;
             element.DataContext = poi;
             ZALDATIA.NavigationService.SetParam(element, poi.OriginalData);
             ZALDATIA.NavigationService.SetNavigate(element, new Uri("/page/Main/Place/Index.xaml?poiID=" + poi.poiID, UriKind.Relative));
@@ -757,7 +756,7 @@ namespace ZALDATIA.Pages.Main {
             var no_next = VAR("AttenFeedList_no_next");
             // More pages are requested only while the end-of-feed marker is unset.
             if (no_next == null || no_next as string != "1") {
-                GetNearbyAttenFeedList();
+                GetAttenFeedList();
             }
         }
 

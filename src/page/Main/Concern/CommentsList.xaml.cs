@@ -65,9 +65,9 @@ namespace ZALDATIA.Pages.Main.Concern
 
         private void index_0_first_load()
         {
-            var item = this.listBoxComments.Children.First();
+            var header = this.listBoxComments.Children.First();
             this.listBoxComments.Children.Clear();
-            this.listBoxComments.Children.Add(item);
+            this.listBoxComments.Children.Add(header);
 
             VAR("commentsList_no_next", null);
             VAR("commentsList", null);
@@ -261,8 +261,7 @@ namespace ZALDATIA.Pages.Main.Concern
 
         private void CheckCanSend()
         {
-            var toolbar = (this.ApplicationBar.Buttons.Count > 1);
-            if (toolbar)
+            if (this.ApplicationBar.Buttons.Count > 1)
             {
                 ApplicationBarIconButton send = ApplicationBar.Buttons[0] as ApplicationBarIconButton;
                 if (this.txtComment.Text != string.Empty)
@@ -305,7 +304,7 @@ namespace ZALDATIA.Pages.Main.Concern
                     if (!object.Equals(_cmtCount, value))
                     {
                         this._cmtCount = value;
-                        (this.OriginalData as Dictionary<string, object>)["cmtCount"] = value;
+                        this.OriginalData["cmtCount"] = value;
                         Notify("cmtCount");
 
                     }
@@ -328,8 +327,7 @@ namespace ZALDATIA.Pages.Main.Concern
                         && picUrlGroup == null)
                     {
                         picUrlGroup = new PicUrlGroup();
-                        var tmp = (this.minPicUrls as List<object>).FirstOrDefault();
-                        picUrlGroup.minPicUrl = tmp;
+                        picUrlGroup.minPicUrl = (this.minPicUrls as List<object>).FirstOrDefault();
                         picUrlGroup.maxPicUrl = (this.maxPicUrls as List<object>).FirstOrDefault();
                     }
                     return picUrlGroup;
@@ -418,14 +416,14 @@ namespace ZALDATIA.Pages.Main.Concern
 
         private void txtComment_GotFocus(object sender, RoutedEventArgs e)
         {
-            ApplicationBarIconButton btn1 = new ApplicationBarIconButton { Text = "确认", IsEnabled = false };
-            btn1.IconUri = new Uri("/resource/appbar.check.rest.png", UriKind.RelativeOrAbsolute);
-            btn1.Click += new EventHandler(ApplicationBarSave_Click);
-            ApplicationBar.Buttons.Insert(1, btn1);
-            ApplicationBarIconButton btn2 = new ApplicationBarIconButton { Text = "取消" };
-            btn2.IconUri = new Uri("/resource/appbar.cancel.rest.png", UriKind.RelativeOrAbsolute);
-            btn2.Click += new EventHandler(ApplicationBarCancel_Click);
-            ApplicationBar.Buttons.Insert(2, btn2);
+            ApplicationBarIconButton btnSend = new ApplicationBarIconButton { Text = "确认", IsEnabled = false };
+            btnSend.IconUri = new Uri("/resource/appbar.check.rest.png", UriKind.RelativeOrAbsolute);
+            btnSend.Click += new EventHandler(ApplicationBarSave_Click);
+            ApplicationBar.Buttons.Insert(1, btnSend);
+            ApplicationBarIconButton btnCancel = new ApplicationBarIconButton { Text = "取消" };
+            btnCancel.IconUri = new Uri("/resource/appbar.cancel.rest.png", UriKind.RelativeOrAbsolute);
+            btnCancel.Click += new EventHandler(ApplicationBarCancel_Click);
+            ApplicationBar.Buttons.Insert(2, btnCancel);
 
             ApplicationBar.Buttons.RemoveAt(0);
 
@@ -435,10 +433,10 @@ namespace ZALDATIA.Pages.Main.Concern
 
         private void txtComment_LostFocus(object sender, RoutedEventArgs e)
         {
-            ApplicationBarIconButton btn1 = new ApplicationBarIconButton { Text = "刷新" };
-            btn1.IconUri = new Uri("/resource/appbar.refresh.rest.png", UriKind.RelativeOrAbsolute);
-            btn1.Click += new EventHandler(refresh_Click);
-            ApplicationBar.Buttons.Insert(0, btn1);
+            ApplicationBarIconButton btnRefresh = new ApplicationBarIconButton { Text = "刷新" };
+            btnRefresh.IconUri = new Uri("/resource/appbar.refresh.rest.png", UriKind.RelativeOrAbsolute);
+            btnRefresh.Click += new EventHandler(refresh_Click);
+            ApplicationBar.Buttons.Insert(0, btnRefresh);
 
             ApplicationBar.Buttons.RemoveAt(1);
             ApplicationBar.Buttons.RemoveAt(1);
@@ -451,7 +449,7 @@ namespace ZALDATIA.Pages.Main.Concern
             var poi = sender as TextBlock;
             var feedItem = poi.DataContext as Feed;
             if (feedItem.flag.ToString() == "0" ||
-                (feedItem.OriginalData.ContainsKey("secret") && (feedItem.OriginalData as Dictionary<string, object>)["secret"].ToString() == "1"))
+                (feedItem.OriginalData.ContainsKey("secret") && feedItem.OriginalData["secret"].ToString() == "1"))
             {
                 poi.IsHitTestVisible = false;
                 poi.Foreground = new SolidColorBrush(Colors.Black);

@@ -953,8 +953,7 @@ namespace ZALDATIA.Pages.Main.Concern
                         picUrlGroup = new PicUrlGroup();
                         // Only the first small and first large address are used; further pictures
                         // in the lists are not shown.
-                        var minItem = (minPicUrls as List<Object>).FirstOrDefault() ;
-                        picUrlGroup.minPicUrl = minItem;
+                        picUrlGroup.minPicUrl = (minPicUrls as List<Object>).FirstOrDefault();
                         picUrlGroup.maxPicUrl = (maxPicUrls as List<Object>).FirstOrDefault();
                     }
                     return picUrlGroup;

@@ -68,8 +68,7 @@ namespace ZALDATIA.Pages.Main.My
                     if (minPicUrls is List<object> && picUrlGroup == null)
                     {
                         picUrlGroup = new PicUrlGroup();
-                        var o=(minPicUrls as List<object>).FirstOrDefault();
-                        picUrlGroup.minPicUrl = o;
+                        picUrlGroup.minPicUrl = (minPicUrls as List<object>).FirstOrDefault();
                         // maxPicUrls is read as a list whenever minPicUrls is one, so both are
                         // expected to come together.
                         picUrlGroup.maxPicUrl = (maxPicUrls as List<object>).FirstOrDefault();

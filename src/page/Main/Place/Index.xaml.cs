@@ -84,8 +84,7 @@ namespace ZALDATIA.Pages.Main.Place
                     {
                         picUrlGroup = new PicUrlGroup();
 
-                        var minPicUrl = (minPicUrls as List<object>).FirstOrDefault();
-                        picUrlGroup.minPicUrl = minPicUrl;
+                        picUrlGroup.minPicUrl = (minPicUrls as List<object>).FirstOrDefault();
                         picUrlGroup.maxPicUrl = (maxPicUrls as List<object>).FirstOrDefault();
                     }
 
@@ -146,9 +145,9 @@ namespace ZALDATIA.Pages.Main.Place
         private void index_1_first_load()
         {
             //清除listBoxFeed里面加载的数据 
-            var templete = listBoxFeed.Children.First();
+            var header = listBoxFeed.Children.First();
             listBoxFeed.Children.Clear();
-            listBoxFeed.Children.Add(templete);
+            listBoxFeed.Children.Add(header);
 
             // Clearing these three values makes the next GetPoiFeedList start again from page 0
             // with no stored feeds.

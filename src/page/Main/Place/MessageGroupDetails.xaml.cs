@@ -306,17 +306,17 @@ namespace ZALDATIA.Pages.Main.Place
         }
         private void txtMsg_GotFocus(object sender, RoutedEventArgs e)
         {
-            ApplicationBarIconButton gotoTop = new ApplicationBarIconButton { Text = "发送",IsEnabled = false};
-            gotoTop.IconUri = new Uri("/resource/appbar.check.rest.png", UriKind.Relative);
-            gotoTop.Click += btnSendMsg_Click;
+            ApplicationBarIconButton btnSend = new ApplicationBarIconButton { Text = "发送",IsEnabled = false};
+            btnSend.IconUri = new Uri("/resource/appbar.check.rest.png", UriKind.Relative);
+            btnSend.Click += btnSendMsg_Click;
             // Send and cancel are inserted before refresh is removed, so the bar is never empty.
             // The result is send at index 0 and cancel at 1, which CheckCanSend relies on when it
             // reads Buttons[0].
-            ApplicationBar.Buttons.Insert(1, gotoTop);
-            ApplicationBarIconButton jump = new ApplicationBarIconButton { Text = "取消" };
-            jump.Click += btnCancle_Click;
-            jump.IconUri = new Uri("/resource/appbar.cancel.rest.png", UriKind.Relative);
-            ApplicationBar.Buttons.Insert(2, jump);
+            ApplicationBar.Buttons.Insert(1, btnSend);
+            ApplicationBarIconButton btnCancel = new ApplicationBarIconButton { Text = "取消" };
+            btnCancel.Click += btnCancle_Click;
+            btnCancel.IconUri = new Uri("/resource/appbar.cancel.rest.png", UriKind.Relative);
+            ApplicationBar.Buttons.Insert(2, btnCancel);
             ApplicationBar.Buttons.RemoveAt(0);
             CheckCanSend();
         }
