@@ -25,11 +25,11 @@ namespace ZALDATIA.Pages.Main.Concern
 
         private void CommentsList_Loaded(object sender, RoutedEventArgs e)
         {
-            Dictionary<string, object> obj = SESSION("ReplyComment_ReplySuccess") as Dictionary<string, object>;
-            if (obj != null)
+            Dictionary<string, object> reply = SESSION("ReplyComment_ReplySuccess") as Dictionary<string, object>;
+            if (reply != null)
             {
                 SESSION("ReplyComment_ReplySuccess", null);
-                var cmt = QKClassHelp.Create<Comment>(obj);
+                var cmt = QKClassHelp.Create<Comment>(reply);
                 ShowState("回复评论成功");
                 InsertFirstChild(cmt);
             }
@@ -121,9 +121,9 @@ namespace ZALDATIA.Pages.Main.Concern
             }
             else
             {
-                Dictionary<string, object> pitem = itemsource.Last() as Dictionary<string, object>;
+                Dictionary<string, object> lastComment = itemsource.Last() as Dictionary<string, object>;
                 param["start"] = itemsource.Count / Comments_LIST_PAGE_SIZE;
-                param["timeStamp"] = pitem["cmtTime"];
+                param["timeStamp"] = lastComment["cmtTime"];
             }
             param["pageSize"] = Comments_LIST_PAGE_SIZE;
                         
@@ -480,28 +480,28 @@ namespace ZALDATIA.Pages.Main.Concern
         private void stackPanelPoi_Loaded(object sender, RoutedEventArgs e)
         {
             var sp = sender as FrameworkElement;
-            var obj = sp.DataContext as Feed;
+            var feedItem = sp.DataContext as Feed;
             stackPanelPoi.Children.Clear();
-            if (obj.type.ToString() == "4")
+            if (feedItem.type.ToString() == "4")
             {
-                StringCut("@", obj.poiName.ToString(), "签到");
+                StringCut("@", feedItem.poiName.ToString(), "签到");
             }
-            else if (obj.type.ToString() == "18")
+            else if (feedItem.type.ToString() == "18")
             {
-                StringCut("成为", obj.poiName.ToString(), "地主");
+                StringCut("成为", feedItem.poiName.ToString(), "地主");
             }
-            else if (obj.type.ToString() == "19")
+            else if (feedItem.type.ToString() == "19")
             {
-                StringCut("开荒", obj.poiName.ToString());
+                StringCut("开荒", feedItem.poiName.ToString());
             }
-            else if (obj.type.ToString() == "17")//游票
+            else if (feedItem.type.ToString() == "17")//游票
             {
                 StringCut("获得游票");
-                txtMsg.Text = (obj.descs as List<object>).FirstOrDefault() as string + ",获得" + obj.msg + "游票";
+                txtMsg.Text = (feedItem.descs as List<object>).FirstOrDefault() as string + ",获得" + feedItem.msg + "游票";
             }
             else
             {
-                StringCut("@", obj.poiName.ToString());
+                StringCut("@", feedItem.poiName.ToString());
             }
         }
         public void StringCut(params string[] strs)
@@ -560,12 +560,12 @@ namespace ZALDATIA.Pages.Main.Concern
                         Style = Application.Current.Resources["TitleStyle1"] as Style,
                         Foreground = new SolidColorBrush(Color.FromArgb(255, 63, 188, 253))
                     };
-                    var obj = stackPanelPoi.DataContext as Feed;
-                    ZALDATIA.NavigationService.SetParam(textBlock, obj.OriginalData);
-                    ZALDATIA.NavigationService.SetNavigate(textBlock, new Uri(string.Format("/page/Main/Place/Index.xaml?poiID={0}", obj.poiID), UriKind.Relative));
+                    var feedItem = stackPanelPoi.DataContext as Feed;
+                    ZALDATIA.NavigationService.SetParam(textBlock, feedItem.OriginalData);
+                    ZALDATIA.NavigationService.SetNavigate(textBlock, new Uri(string.Format("/page/Main/Place/Index.xaml?poiID={0}", feedItem.poiID), UriKind.Relative));
                     stackPanelPoi.Children.Add(textBlock);
-                    if (obj.flag.ToString() == "0" ||
-                (obj.OriginalData.ContainsKey("secret") && obj.OriginalData["secret"].ToString() == "1"))
+                    if (feedItem.flag.ToString() == "0" ||
+                (feedItem.OriginalData.ContainsKey("secret") && feedItem.OriginalData["secret"].ToString() == "1"))
                     {
                         textBlock.IsHitTestVisible = false;
                         textBlock.Foreground = new SolidColorBrush(Colors.Black);

@@ -60,19 +60,19 @@ namespace ZALDATIA.Pages.Main.Concern
 
         private void index_0_reload_data()
         {
-            Dictionary<string, object> userInfo = VAR("UserInfo") as Dictionary<string, object>;
-            if (userInfo != null)
+            Dictionary<string, object> userInfoData = VAR("UserInfo") as Dictionary<string, object>;
+            if (userInfoData != null)
             {
-                this.userInfo = QKClassHelp.Create<UserInfo>(userInfo);
+                this.userInfo = QKClassHelp.Create<UserInfo>(userInfoData);
                 Utils.session("User");
                 // When icon100 equals this fixed address, the icon35 value from the raw dictionary
                 // is shown instead.
                 if (this.userInfo.icon100.ToString() == "http://p4.images.example/uploads/8/8/8/7/888887_004.jpg")
                 {
-                    this.userInfo.icon100 = userInfo["icon35"];
+                    this.userInfo.icon100 = userInfoData["icon35"];
                 }
                 // The user counts as followed only when attenRt is "1"; any other value shows the
-                // follow state.
+                // follow button.
                 SetAttenIcon(this.userInfo.attenRt.ToString() == "1");
                 this.txtUserName.Text = this.userInfo.nickName.ToString();
                 gridUser.DataContext = this.userInfo;
@@ -84,13 +84,13 @@ namespace ZALDATIA.Pages.Main.Concern
             this.CloseProgressBar();
             if (this.CheckLoadedData(param))
             {
-                Dictionary<string, object> userInfo = param["data"] as Dictionary<string, object>;
-                if (userInfo != null)
+                Dictionary<string, object> userInfoData = param["data"] as Dictionary<string, object>;
+                if (userInfoData != null)
                 {
                     // Stored before the reload because index_0_reload_data reads only from
                     // VAR("UserInfo"), which also lets a status 3 load rebuild the page without a
                     // request.
-                    this.VAR("UserInfo", userInfo);
+                    this.VAR("UserInfo", userInfoData);
                     index_0_reload_data();
                 }
 
@@ -140,11 +140,11 @@ namespace ZALDATIA.Pages.Main.Concern
 
         private void on_AddAtten(Dictionary<string, object> param)
         {
-            string str = param["response"] as string;
+            string response = param["response"] as string;
             // A response of "1" offers a retry. On OK the request is sent again, and the return
             // skips CloseProgressBar because AddAtten opens a new progress bar. On Cancel the
             // response still goes through CheckLoadedData.
-            if (str == "1" && MessageBox.Show("连接超时，是否重试？", "确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+            if (response == "1" && MessageBox.Show("连接超时，是否重试？", "确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 AddAtten();
                 return;
@@ -175,10 +175,10 @@ namespace ZALDATIA.Pages.Main.Concern
 
         private void on_RemoveAttren(Dictionary<string, object> param)
         {
-            string str = param["response"] as string;
+            string response = param["response"] as string;
             // Same retry rule as on_AddAtten: OK resends and returns before the progress bar is
             // closed.
-            if (str == "1" && MessageBox.Show("连接超时，是否重试？", "确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+            if (response == "1" && MessageBox.Show("连接超时，是否重试？", "确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 RemoveAttren();
                 return;

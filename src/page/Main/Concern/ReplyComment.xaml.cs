@@ -89,7 +89,7 @@ namespace ZALDATIA.Pages.Main.Concern
             param["type"] = 1; // 用户向用户的评论(这个参数对于这个页面总是 1)
 
             // 发送评论成功之后把评论信息保存
-            Dictionary<string, object> User = Utils.session("User") as Dictionary<string, object>;
+            Dictionary<string, object> user = Utils.session("User") as Dictionary<string, object>;
 
             // Built before sending so that on success it can be handed back as the new comment;
             // cmtID is filled in from the reply.
@@ -97,9 +97,9 @@ namespace ZALDATIA.Pages.Main.Concern
             {
                 cmtContent = txtReply.Text,
                 cmtTime = Utils.ConvertToUnixTimestamp(DateTime.Now).ToString(),
-                icon35 = User["icon35"],
-                nickName = User["nickName"],
-                userID = User["userID"],
+                icon35 = user["icon35"],
+                nickName = user["nickName"],
+                userID = user["userID"],
                 targetID = cmt.targetID,
                 targetUserID = cmt.userID,
                 targetUserName = cmt.nickName

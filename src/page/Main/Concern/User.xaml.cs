@@ -115,9 +115,9 @@ namespace ZALDATIA.Pages.Main.Concern
                     if (arr != null && arr.Count > 0)
                     {
                         List<MyStamp> myList = new List<MyStamp>();
-                        foreach (var temple in arr)
+                        foreach (var stamp in arr)
                         {
-                            MyStamp myStamp = QKClassHelp.Create<MyStamp>(temple);
+                            MyStamp myStamp = QKClassHelp.Create<MyStamp>(stamp);
                             myList.Add(myStamp);
                         }
                         data.baseStamp = myList;
@@ -148,9 +148,9 @@ namespace ZALDATIA.Pages.Main.Concern
                     if (arr != null && arr.Count > 0)
                     {
                         List<MyStamp> myList = new List<MyStamp>();
-                        foreach (var temple in arr)
+                        foreach (var stamp in arr)
                         {
-                            MyStamp myStamp = QKClassHelp.Create<MyStamp>(temple);
+                            MyStamp myStamp = QKClassHelp.Create<MyStamp>(stamp);
                             myList.Add(myStamp);
                         }
                         data.baseStamp = myList;
@@ -229,8 +229,7 @@ namespace ZALDATIA.Pages.Main.Concern
                 // The start parameter is a page index, not an item offset: it is the number of
                 // rows already held divided by the page size, so 40 held rows with a page size of
                 // 20 request start = 2, and 0 rows request start = 0.
-                Int32 tempPage = TerritoryList.Count / User_Area_LIST_PAGE_SIZ;
-                param["start"] = tempPage;
+                param["start"] = TerritoryList.Count / User_Area_LIST_PAGE_SIZ;
             }
             this.ShowProgressBar("正在加载数据...");
             param["pageSize"] = User_Area_LIST_PAGE_SIZ;
@@ -371,9 +370,9 @@ namespace ZALDATIA.Pages.Main.Concern
             }
             else
             {
-                Dictionary<String, Object> arrs = ActionList.Last() as Dictionary<String, Object>;
-                param["startID"] = arrs["feedID"];
-                param["timeStamp"] = arrs["time"];
+                Dictionary<String, Object> lastFeed = ActionList.Last() as Dictionary<String, Object>;
+                param["startID"] = lastFeed["feedID"];
+                param["timeStamp"] = lastFeed["time"];
             }
             this.ShowProgressBar("正在加载数据...");
             param["pageSize"] = User_FEED_LIST_PAGE_SIZ;
@@ -481,8 +480,7 @@ namespace ZALDATIA.Pages.Main.Concern
                 // Page index derived from rows held, as for territories: 20 fans held gives start
                 // = 1. A partial page (for example 25 rows) rounds down to the same index as a
                 // full one (25 / 20 = 1).
-                Int32 tempPage = FansList.Count / User_Fans_LIST_PAGE_SIZ;
-                param["start"] = tempPage;
+                param["start"] = FansList.Count / User_Fans_LIST_PAGE_SIZ;
             }
             param["pageSize"] = User_Fans_LIST_PAGE_SIZ;
             this.ShowProgressBar("正在加载数据...");
@@ -535,35 +533,35 @@ namespace ZALDATIA.Pages.Main.Concern
         }
         private void gridFansItem_Loaded(object sender, RoutedEventArgs e)
         {
-            Grid tempGrid = sender as Grid;
-            var data = (sender as Grid).DataContext as FansUser;
+            Grid grid = sender as Grid;
+            var data = grid.DataContext as FansUser;
             // A row for the signed-in member links its head image and nickname to the main index
             // page instead of showing a follow button.
             if (data.userID.ToString() == UserId)
             {
-                var returnImg = tempGrid.FindName("imgHead") as Image;
-                var returnName = tempGrid.FindName("txtNickName") as TextBlock;
+                var imgHead = grid.FindName("imgHead") as Image;
+                var txtNickName = grid.FindName("txtNickName") as TextBlock;
                 // Both the head image and the nickname get the same target, so tapping either
                 // opens the viewer's own page.
-                ZALDATIA.NavigationService.SetNavigate(returnImg, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
-                ZALDATIA.NavigationService.SetNavigate(returnName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(imgHead, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(txtNickName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
             }
             else
             {
                 if (data != null)
                 {
-                    var stackimg = tempGrid.FindName("panelAttenImg") as StackPanel;
-                    var stack = tempGrid.FindName("panelAtten") as StackPanel;
+                    var panelAttenImg = grid.FindName("panelAttenImg") as StackPanel;
+                    var panelAtten = grid.FindName("panelAtten") as StackPanel;
                     // A flag of "1" or "3" shows the followed label; every other value shows the
                     // follow button. Both panels start collapsed in the template, so only one is
                     // made visible.
                     if (data.flag.ToString() == "1" || data.flag.ToString() == "3")
                     {
-                        stack.Visibility = Visibility.Visible;
+                        panelAtten.Visibility = Visibility.Visible;
                     }
                     else
                     {
-                        stackimg.Visibility = Visibility.Visible;
+                        panelAttenImg.Visibility = Visibility.Visible;
                     }
                 }
             }
@@ -672,28 +670,28 @@ namespace ZALDATIA.Pages.Main.Concern
         }
         private void gridConrenItem_Loaded(object sender, RoutedEventArgs e)
         {
-            Grid tempGrid = sender as Grid;
-            var data = (sender as Grid).DataContext as AttenUser;
+            Grid grid = sender as Grid;
+            var data = grid.DataContext as AttenUser;
             if (data.userID.ToString() == this.UserId)
             {
-                var returnImg = tempGrid.FindName("imgHead") as Image;
-                var returnName = tempGrid.FindName("txtNickName") as TextBlock;
-                ZALDATIA.NavigationService.SetNavigate(returnImg, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
-                ZALDATIA.NavigationService.SetNavigate(returnName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                var imgHead = grid.FindName("imgHead") as Image;
+                var txtNickName = grid.FindName("txtNickName") as TextBlock;
+                ZALDATIA.NavigationService.SetNavigate(imgHead, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
+                ZALDATIA.NavigationService.SetNavigate(txtNickName, new Uri("/page/Main/Index.xaml?pg=2&canBack=1", UriKind.Relative));
             }
             else
             {
                 if (data != null)
                 {
-                    var stackimg = tempGrid.FindName("panelAttenImg") as StackPanel;
-                    var stack = tempGrid.FindName("panelAtten") as StackPanel;
+                    var panelAttenImg = grid.FindName("panelAttenImg") as StackPanel;
+                    var panelAtten = grid.FindName("panelAtten") as StackPanel;
                     if (data.flag.ToString() == "1" || data.flag.ToString() == "3")
                     {
-                        stack.Visibility = Visibility.Visible;
+                        panelAtten.Visibility = Visibility.Visible;
                     }
                     else
                     {
-                        stackimg.Visibility = Visibility.Visible;
+                        panelAttenImg.Visibility = Visibility.Visible;
                     }
                 }
             }
@@ -709,8 +707,8 @@ namespace ZALDATIA.Pages.Main.Concern
         }
         private void ApplicationBarRefresh_Click(object sender, EventArgs e)
         {
-            // Reload is expected to run OnPageLoad as a first load again, which resets every tab's
-            // cache.
+            // Reload runs OnPageLoad as a first load of the current tab again, which resets that
+            // tab's cache.
             this.Reload();
         }
         void StackPanel_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -741,8 +739,8 @@ namespace ZALDATIA.Pages.Main.Concern
         void AddFansAtten(object sender)
         {
             Dictionary<String, Object> param = new Dictionary<String, Object>();
-            var returnPanel = sender as StackPanel;
-            param["userID"] = (returnPanel.DataContext as FansUser).userID;
+            var panel = sender as StackPanel;
+            param["userID"] = (panel.DataContext as FansUser).userID;
             this.ShowProgressBar("正在添加关注...");
             WebApi.Instance.addAtten(param, p =>
             {
@@ -750,11 +748,11 @@ namespace ZALDATIA.Pages.Main.Concern
                 // the dispatcher.
                 Dispatcher.BeginInvoke(() =>
                 {
-                    var state = p["response"] as String;
+                    var response = p["response"] as String;
                     // A response of "1" is handled as a timeout. If the user chooses OK the same
                     // panel is passed again and this reply is dropped; Cancel falls through to
                     // CheckLoadedData.
-                    if (state == "1" && System.Windows.MessageBox.Show("连接超时，是否重试？", "确认", System.Windows.MessageBoxButton.OKCancel) == System.Windows.MessageBoxResult.OK)
+                    if (response == "1" && System.Windows.MessageBox.Show("连接超时，是否重试？", "确认", System.Windows.MessageBoxButton.OKCancel) == System.Windows.MessageBoxResult.OK)
                     {
                         AddFansAtten(sender);
                         return;
@@ -763,13 +761,13 @@ namespace ZALDATIA.Pages.Main.Concern
                     {
                         // Both panels are found through the row's grid, because the tapped panel
                         // is one of the two being switched.
-                        var returnGrid = returnPanel.Parent as Grid;
-                        var stackimg = returnGrid.FindName("panelAttenImg") as StackPanel;
-                        var stack = returnGrid.FindName("panelAtten") as StackPanel;
-                        (returnPanel.DataContext as FansUser).OriginalData["flag"] = "1";
-                        (returnPanel.DataContext as FansUser).flag = "1";
-                        stack.Visibility = Visibility.Visible;
-                        stackimg.Visibility = Visibility.Collapsed;
+                        var rowGrid = panel.Parent as Grid;
+                        var panelAttenImg = rowGrid.FindName("panelAttenImg") as StackPanel;
+                        var panelAtten = rowGrid.FindName("panelAtten") as StackPanel;
+                        (panel.DataContext as FansUser).OriginalData["flag"] = "1";
+                        (panel.DataContext as FansUser).flag = "1";
+                        panelAtten.Visibility = Visibility.Visible;
+                        panelAttenImg.Visibility = Visibility.Collapsed;
                         // The progress bar is closed only on success; other outcomes are left to
                         // CheckLoadedData.
                         this.CloseProgressBar();
@@ -803,28 +801,28 @@ namespace ZALDATIA.Pages.Main.Concern
         void AddConcernAtten(object sender)
         {
             Dictionary<String, Object> param = new Dictionary<String, Object>();
-            var returnPanel = sender as StackPanel;
-            param["userID"] = (returnPanel.DataContext as AttenUser).userID;
+            var panel = sender as StackPanel;
+            param["userID"] = (panel.DataContext as AttenUser).userID;
             this.ShowProgressBar("正在添加关注...");
             WebApi.Instance.addAtten(param, p =>
             {
                 Dispatcher.BeginInvoke(() =>
                 {
-                    var state = p["response"] as String;
-                    if (state == "1" && System.Windows.MessageBox.Show("连接超时，是否重试？", "确认", System.Windows.MessageBoxButton.OKCancel) == System.Windows.MessageBoxResult.OK)
+                    var response = p["response"] as String;
+                    if (response == "1" && System.Windows.MessageBox.Show("连接超时，是否重试？", "确认", System.Windows.MessageBoxButton.OKCancel) == System.Windows.MessageBoxResult.OK)
                     {
                         AddConcernAtten(sender);
                         return;
                     }
                     if (this.CheckLoadedData(p))
                     {
-                        var returnGrid = returnPanel.Parent as Grid;
-                        var stackimg = returnGrid.FindName("panelAttenImg") as StackPanel;
-                        var stack = returnGrid.FindName("panelAtten") as StackPanel;
-                        (returnPanel.DataContext as AttenUser).OriginalData["flag"] = "1";
-                        (returnPanel.DataContext as AttenUser).flag = "1";
-                        stack.Visibility = Visibility.Visible;
-                        stackimg.Visibility = Visibility.Collapsed;
+                        var rowGrid = panel.Parent as Grid;
+                        var panelAttenImg = rowGrid.FindName("panelAttenImg") as StackPanel;
+                        var panelAtten = rowGrid.FindName("panelAtten") as StackPanel;
+                        (panel.DataContext as AttenUser).OriginalData["flag"] = "1";
+                        (panel.DataContext as AttenUser).flag = "1";
+                        panelAtten.Visibility = Visibility.Visible;
+                        panelAttenImg.Visibility = Visibility.Collapsed;
                         this.CloseProgressBar();
                         this.ShowState("加关注成功");
                     }
@@ -835,39 +833,39 @@ namespace ZALDATIA.Pages.Main.Concern
         void TextBlock_Loaded(object sender, RoutedEventArgs e)
         {
             var textblock = sender as TextBlock;
-            var tag = textblock.DataContext as Feed;
+            var feed = textblock.DataContext as Feed;
                 // The inlines are cleared first because Loaded can fire again for a recycled
                 // element, and without clearing the text would be appended twice.
                 textblock.Inlines.Clear();
                 // Feed types pick the wording: 4 is a check-in, 18 becoming owner, 19 opening up a
                 // place, 17 earning a stamp; any other type falls back to the check-in layout
                 // without the trailing word.
-                if (tag.type.ToString() == "4")
+                if (feed.type.ToString() == "4")
                 {
-                    textblock.StringCut(tag.nickName.ToString(), "@", tag.poiName.ToString(), "签到");
+                    textblock.StringCut(feed.nickName.ToString(), "@", feed.poiName.ToString(), "签到");
                 }
-                else if (tag.type.ToString() == "18")
+                else if (feed.type.ToString() == "18")
                 {
-                    textblock.StringCut(tag.nickName.ToString(), "成为", tag.poiName.ToString(), "地主");
+                    textblock.StringCut(feed.nickName.ToString(), "成为", feed.poiName.ToString(), "地主");
                 }
-                else if (tag.type.ToString() == "19")
+                else if (feed.type.ToString() == "19")
                 {
-                    textblock.StringCut(tag.nickName.ToString(), "开荒", tag.poiName.ToString());
+                    textblock.StringCut(feed.nickName.ToString(), "开荒", feed.poiName.ToString());
                 }
-                else if (tag.type.ToString() == "17")
+                else if (feed.type.ToString() == "17")
                 {
-                    textblock.StringCut(tag.nickName.ToString(), "获得游票");
+                    textblock.StringCut(feed.nickName.ToString(), "获得游票");
                     // For type 17 the second line is filled from the sibling TextBlock named
                     // txtMsg in the same panel, using the first entry of descs followed by the
                     // stamp count in msg.
-                    FrameworkElement returnElement = textblock.Parent as FrameworkElement;
-                    TextBlock _tiptext = returnElement.FindName("txtMsg") as TextBlock;
-                    _tiptext.Text = (tag.descs as List<Object>).FirstOrDefault() as String +
-                        ",获得" + tag.msg + "游票";
+                    FrameworkElement parent = textblock.Parent as FrameworkElement;
+                    TextBlock txtMsg = parent.FindName("txtMsg") as TextBlock;
+                    txtMsg.Text = (feed.descs as List<Object>).FirstOrDefault() as String +
+                        ",获得" + feed.msg + "游票";
                 }
                 else
                 {
-                    textblock.StringCut(tag.nickName.ToString(), "@", tag.poiName.ToString());
+                    textblock.StringCut(feed.nickName.ToString(), "@", feed.poiName.ToString());
                 }
         }
 
