@@ -43,16 +43,16 @@ namespace ZALDATIA
             // same order.
             if (ApplicationBar.Buttons.Count == buttons.Length)
             {
-                bool flag = true;
+                bool sameButtons = true;
                 for (int i = ApplicationBar.Buttons.Count; i-- > 0; )
                 {
                     if (ApplicationBar.Buttons[i] != buttons[i])
                     {
-                        flag = false;
+                        sameButtons = false;
                         break;
                     }
                 }
-                if (flag)
+                if (sameButtons)
                 {
                     return;
                 }
@@ -276,9 +276,9 @@ namespace ZALDATIA
                 var cookie_val = COOKIE("User");
                 if (cookie_val == "")
                     return null;
-                var s1 = Utils.json_decode(cookie_val);
-                SESSION("User", s1);
-                return s1;
+                var user = Utils.json_decode(cookie_val);
+                SESSION("User", user);
+                return user;
             }
             return null;
         }
@@ -427,12 +427,12 @@ namespace ZALDATIA
         }
 
         public void AddDefaultMenuItem() {
-            var button1 = new ApplicationBarMenuItem("设置");
-            button1.Click += ActionGotoSetting;
-            this.ApplicationBar.MenuItems.Add(button1);
-            var button2 = new ApplicationBarMenuItem("注销");
-            button2.Click += ActionLogout;
-            this.ApplicationBar.MenuItems.Add(button2);
+            var settingItem = new ApplicationBarMenuItem("设置");
+            settingItem.Click += ActionGotoSetting;
+            this.ApplicationBar.MenuItems.Add(settingItem);
+            var logoutItem = new ApplicationBarMenuItem("注销");
+            logoutItem.Click += ActionLogout;
+            this.ApplicationBar.MenuItems.Add(logoutItem);
         }
         protected DispatcherTimer timer = null;
         Dictionary<int, int> access_time_pivot = null;

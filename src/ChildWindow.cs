@@ -23,8 +23,8 @@ namespace ZALDATIA
             DefaultStyleKey = typeof(ChildWindow);
         }
 
-        SupportedPageOrientation ChildWindow_SupportedOrientations;
-        bool HasApplicationBar;
+        SupportedPageOrientation pageOrientations;
+        bool applicationBarVisible;
         Action callBack;
         bool isOpen;
         EventHandler<System.ComponentModel.CancelEventArgs> backKeyPress;
@@ -37,10 +37,10 @@ namespace ZALDATIA
                 var page = applicationFrame.Content as PhoneApplicationPage;
                 if (page.ApplicationBar != null)
                 {
-                    HasApplicationBar = page.ApplicationBar.IsVisible;
+                    applicationBarVisible = page.ApplicationBar.IsVisible;
                     page.ApplicationBar.IsVisible = false;
                 }
-                ChildWindow_SupportedOrientations = page.SupportedOrientations;
+                pageOrientations = page.SupportedOrientations;
                 if (page.SupportedOrientations == SupportedPageOrientation.PortraitOrLandscape)
                 {
                     IsEnableAccelerometer = true;
@@ -73,9 +73,9 @@ namespace ZALDATIA
             var page = applicationFrame.Content as PhoneApplicationPage;
             if (page.ApplicationBar != null)
             {
-                page.ApplicationBar.IsVisible = HasApplicationBar;
+                page.ApplicationBar.IsVisible = applicationBarVisible;
             }
-            page.SupportedOrientations = ChildWindow_SupportedOrientations;
+            page.SupportedOrientations = pageOrientations;
             page.BackKeyPress -= backKeyPress;
             isOpen = false;
             if (applicationFrame != null)

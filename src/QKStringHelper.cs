@@ -51,12 +51,11 @@ namespace ZALDATIA
         /// <returns></returns>
         public static int StrLength(this string str)
         {
-            string tempString = str;
             int tempLength = 0;
             byte[] code;
-            for (int i = 0; i < tempString.Length; i++)
+            for (int i = 0; i < str.Length; i++)
             {
-                code = System.Text.Encoding.UTF8.GetBytes(tempString.Substring(i, 1));
+                code = System.Text.Encoding.UTF8.GetBytes(str.Substring(i, 1));
                 if (code.Length > 1)
                     tempLength += 2;
                 else
@@ -75,13 +74,10 @@ namespace ZALDATIA
             if (s.StrLength() > 24)
             {
 
-                string temp1 = strs[0];
-                string temp2 = strs.Length > 2 ? strs[2] : string.Empty;
-               
-                int res1 = temp1.StrLength();
-                int res2 = temp2.StrLength();
-                int len = 0;
-                int max = 0;
+                int firstLength = strs[0].StrLength();
+                int thirdLength = (strs.Length > 2 ? strs[2] : string.Empty).StrLength();
+                int grayLength = 0;
+                int maxLength = 0;
                 switch (strs.Length)
                 {
                     case 2:
@@ -89,38 +85,38 @@ namespace ZALDATIA
                         SetTextBlock(t, strs);
                         return;
                     case 3:
-                        len = strs[1].StrLength();
+                        grayLength = strs[1].StrLength();
                         break;
                         
                     case 4:
-                        len = strs[1].StrLength()+strs[3].StrLength();
+                        grayLength = strs[1].StrLength()+strs[3].StrLength();
                         break;
                     default:
 
                         break;
                 }
-                max = 24 - len;
-                for (int k = res1; ; k--)
+                maxLength = 24 - grayLength;
+                for (int k = firstLength; ; k--)
                 {
-                    int res11 = max - res1;
-                    res1 = k;
+                    int restLength = maxLength - firstLength;
+                    firstLength = k;
                     if (k <= 10)
                     {
-                        res2 = res11; break;
+                        thirdLength = restLength; break;
                     }
                     
-                    if (res1 + res2 <= max)
+                    if (firstLength + thirdLength <= maxLength)
                     {
-                        if (res2 <= res11)
+                        if (thirdLength <= restLength)
                         {
-                            res2 = res11;
+                            thirdLength = restLength;
                             break;
                         }
                     }                       
                 }
-                strs[0] = strs[0].TruncationString(res1);
+                strs[0] = strs[0].TruncationString(firstLength);
                 if (strs.Length > 2)
-                    strs[2] = strs[2].TruncationString(res2);
+                    strs[2] = strs[2].TruncationString(thirdLength);
                 SetTextBlock(t, strs);
             }
             else
@@ -149,22 +145,22 @@ namespace ZALDATIA
             DateTime dt = Utils.ConvertFromUnixTimestamp(int.Parse(value as string));
 
             TimeSpan ts = DateTime.Now - dt;
-            double intValue = ts.TotalSeconds;
-            if (intValue <= 0)
+            double seconds = ts.TotalSeconds;
+            if (seconds <= 0)
             {
-                intValue = 1;
+                seconds = 1;
             }
-            if (intValue <= 1)
+            if (seconds <= 1)
             {
                 return "刚刚";
             }
-            if (intValue < 60)
+            if (seconds < 60)
             {
-                return (int)intValue + "秒前";
+                return (int)seconds + "秒前";
             }
-            if (intValue < 3600)
+            if (seconds < 3600)
             {
-                return (int)(intValue / 60) + "分钟前";
+                return (int)(seconds / 60) + "分钟前";
             }
 
 
