@@ -419,18 +419,18 @@ namespace ZALDATIA.Pages.Main.Place
                 // Disabled while the request is in flight, so a second tap can't send the same
                 // place twice.
                 btn.IsEnabled = false;
-                Dictionary<string, Object> d = new Dictionary<string, Object>();
+                Dictionary<string, Object> param = new Dictionary<string, Object>();
 
-                d["poiName"] = txtName.Text;
-                d["phone"] = txtPhoneNumber.Text;
-                d["address"] = txtAddress.Text;
+                param["poiName"] = txtName.Text;
+                param["phone"] = txtPhoneNumber.Text;
+                param["address"] = txtAddress.Text;
                 // typeID and subTypeID come from the values the type overlay stored, not from
                 // txtType. txtType holds only the subcategory's display text.
-                d["typeID"] = VAR("typeID");
-                d["subTypeID"] = VAR("subTypeID");
+                param["typeID"] = VAR("typeID");
+                param["subTypeID"] = VAR("subTypeID");
                 ShowProgressBar("正在开荒...");
                 // 发送请求，等待响应
-                WebApi.Instance.addPoi(d, on_addPoi);
+                WebApi.Instance.addPoi(param, on_addPoi);
             }
         }
         // 发布POI返回
@@ -444,9 +444,9 @@ namespace ZALDATIA.Pages.Main.Place
                 // On success, the response's "data" dictionary must contain poiID. The new place's
                 // page is opened with that id in the query and with the whole dictionary as its
                 // parameter.
-                Dictionary<string, Object> temp = pramas["data"] as Dictionary<string, Object>;
-                SESSION("DevelopeSuccessData", temp);
-                NavigateTo(new NavigateUri() { Uri = new Uri("/page/Main/Place/Index.xaml?poiID=" + temp["poiID"], UriKind.Relative), Param = temp });
+                Dictionary<string, Object> poiData = pramas["data"] as Dictionary<string, Object>;
+                SESSION("DevelopeSuccessData", poiData);
+                NavigateTo(new NavigateUri() { Uri = new Uri("/page/Main/Place/Index.xaml?poiID=" + poiData["poiID"], UriKind.Relative), Param = poiData });
             }
             {
                 // This block isn't under an else, so it runs after every response. The Save button

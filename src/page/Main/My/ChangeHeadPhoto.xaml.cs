@@ -18,7 +18,7 @@ namespace ZALDATIA.page.Main.My
     {
         private DateTime task_time;
         private Stream imgStream = null;
-        private DispatcherTimer t = null;
+        private DispatcherTimer decodeTimer = null;
         private double initialAngle;
         private double initialScale;
 
@@ -69,10 +69,10 @@ namespace ZALDATIA.page.Main.My
                 this.imgStream = e.ChosenPhoto;
                 // Decoding is deferred by 0.3 s through a one-shot timer rather than done inside
                 // the chooser callback.
-                t = new DispatcherTimer();
-                t.Interval = TimeSpan.FromSeconds(0.3);
-                t.Tick += t_Tick;
-                t.Start();
+                decodeTimer = new DispatcherTimer();
+                decodeTimer.Interval = TimeSpan.FromSeconds(0.3);
+                decodeTimer.Tick += decodeTimer_Tick;
+                decodeTimer.Start();
                 this.Visibility = System.Windows.Visibility.Visible;
             }
             else if (interval >= 100)
@@ -89,11 +89,11 @@ namespace ZALDATIA.page.Main.My
             base.OnBackKeyPress(e);
         }
 
-        void t_Tick(object sender, EventArgs e)
+        void decodeTimer_Tick(object sender, EventArgs e)
         {
             // One-shot: the timer is stopped and dropped on its first tick.
-            t.Stop();
-            t = null;
+            decodeTimer.Stop();
+            decodeTimer = null;
             if (this.imgStream != null)
             {
                 this.InitialImg(this.imgStream);
@@ -193,7 +193,7 @@ namespace ZALDATIA.page.Main.My
                 // Create an Image with no stretch  
 
 
-                Image image2 = new Image
+                Image croppedImage = new Image
                 {
                     Width = 250,
                     Height = 250,
@@ -206,10 +206,10 @@ namespace ZALDATIA.page.Main.My
 
                 // Set the source of 
                 // the "cropped" Image as the WriteableBitmap  
-                image2.Source = w;
+                croppedImage.Source = w;
                 // Re-rendering through a 250×250 clipped, unstretched Image keeps only the frame's
                 // area.
-                var resized = new WriteableBitmap(image2, null);
+                var resized = new WriteableBitmap(croppedImage, null);
                 // OK stays disabled until the upload callback, so a second tap cannot start a
                 // second upload.
                 this.btnOK.IsEnabled = false;
@@ -224,7 +224,7 @@ namespace ZALDATIA.page.Main.My
                 stream.Read(buffer, 0, buffer.Length);
                 Dictionary<string, object> param = new Dictionary<string, object>();
                 ShowProgressBar("正在上传头像...");
-                WebApi.Instance.uploadUserIcon(param, new Action<Dictionary<string, object>>(on_uploadUserIco), buffer);
+                WebApi.Instance.uploadUserIcon(param, on_uploadUserIco, buffer);
             }
             catch (Exception ex)
             {

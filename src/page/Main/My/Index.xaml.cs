@@ -959,8 +959,8 @@ namespace ZALDATIA.Pages.Main.My
         {
             // Tag is bound to the stamp item itself, so the detail window gets that stamp's raw
             // dictionary through OriginalData.
-            var s=(sender as StackPanel).Tag as MyStamp;
-            StampDetailChildWindow stampDetail = new StampDetailChildWindow(s.OriginalData, "我的");
+            var stamp=(sender as StackPanel).Tag as MyStamp;
+            StampDetailChildWindow stampDetail = new StampDetailChildWindow(stamp.OriginalData, "我的");
             stampDetail.Open();
         }
 

@@ -96,7 +96,7 @@ namespace ZALDATIA.Pages.Main.Place
         #region load page data
 
         /// <summary>
-        /// Each pivot item loads on its own; any status other than original, redirect or back ends
+        /// Each pivot item loads on its own; any status other than first, reactive or back ends
         /// the app.
         /// </summary>
         protected override void OnPageLoad(int status, int pivot_index)
@@ -241,7 +241,7 @@ namespace ZALDATIA.Pages.Main.Place
                 foreach (Object dict in newlist)
                 {
                     // Each item goes into the cached list and onto the screen together, so a later
-                    // redirect load can rebuild the same rows from the cache.
+                    // reactive load can rebuild the same rows from the cache.
                     CommentList.Add(dict);
                     listBoxComment.AddChild(CreateElement("listBoxCommentTemplate", QKClassHelp.Create<MessagePage.Comment>(dict as Dictionary<string, Object>), null));
                 }
@@ -254,7 +254,7 @@ namespace ZALDATIA.Pages.Main.Place
                     txtCmtNoresult.Visibility = Visibility.Collapsed;
                 }
                 // Once the server reports no next page, the flag stops
-                // listBoxMessage_BeginLoadData from issuing further requests until a first load
+                // listBoxComment_BeginLoadData from issuing further requests until a first load
                 // clears it.
                 if (param["hasNext"].ToString() == "0")
                 {
@@ -378,7 +378,7 @@ namespace ZALDATIA.Pages.Main.Place
                     txtMsgsNoResult.Visibility = Visibility.Collapsed;
                 }
                 // Once the server reports no next page, the flag stops
-                // listBoxComment_BeginLoadData from requesting more until a first load clears it.
+                // listBoxMessage_BeginLoadData from requesting more until a first load clears it.
                 if (param["hasNext"].ToString() == "0")
                 {
                     VAR("MessageGroupList_no_next", "1");

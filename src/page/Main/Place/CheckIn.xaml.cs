@@ -140,9 +140,8 @@ namespace ZALDATIA.Pages.Main.Place
             }
             else if (this.CheckLoadedData(param))
             {
-                var p = param["data"] as Dictionary<string, object>;
                 // The result is left in the session for the previous page to read after GoBack.
-                this.SESSION("CheckInSuccessData", p);
+                this.SESSION("CheckInSuccessData", param["data"] as Dictionary<string, object>);
                 this.NavigationService.GoBack();
             }
         }
