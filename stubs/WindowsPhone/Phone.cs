@@ -499,7 +499,7 @@ namespace Microsoft.Phone.Testing
             var page = CurrentPage as DependencyObject;
             var over = root == null ? null : root.Children.LastOrDefault(c => c.Visibility == Visibility.Visible
                 && !Tree.All(c, false).Contains(page) && Tree.All(c, true).Skip(1).Any());
-            return over ?? (DependencyObject)Frame;
+            return over ?? Frame;
         }
 
         /// <summary>The visible element with the name, else with the text, else whose text holds it, else shown so ("[image]"): its path from the frame.</summary>
