@@ -16,7 +16,7 @@ using Xunit;
 namespace ZALDATIA.Tests
 {
     /// <summary>
-    /// A job test: the server stand-in in-process on a free port with empty state, the app pointed at it with no
+    /// An app test: the server stand-in in-process on a free port with empty state, the app pointed at it with no
     /// cookies and no session left from another test, and the device that launches and drives the app.
     /// </summary>
     public abstract class AppTest : IDisposable

@@ -50,7 +50,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J7_lists_the_places_near_the_phone_and_opens_one()
+        public void Lists_the_places_near_the_phone_and_opens_one()
         {
             var bob = User("bob@b.com", "bobby");
             string cafe = Place(bob.Sess, "Cafe", 31.2001);
@@ -124,7 +124,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J8_lists_the_feeds_of_followed_people_page_by_page_and_opens_a_photo()
+        public void Lists_the_feeds_of_followed_people_page_by_page_and_opens_a_photo()
         {
             var bob = User("bob@b.com", "bobby");
             string cafe = Place(bob.Sess, "Cafe", 31.2);
@@ -182,7 +182,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J9_my_summary_shows_me_my_counts_and_unread_messages()
+        public void My_summary_shows_me_my_counts_and_unread_messages()
         {
             var bob = User("bob@b.com", "bobby");
             string cafe = Place(bob.Sess, "Cafe", 31.2);
@@ -216,7 +216,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J10_the_privacy_notice_shows_once_per_user()
+        public void The_privacy_notice_shows_once_per_user()
         {
             Place(User("bob@b.com", "bobby").Sess, "Cafe", 31.2);
             Phone.Gps(31.2, 121.5);

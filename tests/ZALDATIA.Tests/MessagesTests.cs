@@ -50,7 +50,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J23_a_comment_on_a_feed_is_seen_under_comments_to_me_and_replied_to()
+        public void A_comment_on_a_feed_is_seen_under_comments_to_me_and_replied_to()
         {
             Feeds();
             SignIn("amyamy");
@@ -100,7 +100,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J23_the_place_of_a_feed_opens_from_its_comments()
+        public void The_place_of_a_feed_opens_from_its_comments()
         {
             string cafe = Feeds();
             SignIn("amyamy");
@@ -111,7 +111,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J22_two_people_exchange_private_messages_from_their_conversation()
+        public void Two_people_exchange_private_messages_from_their_conversation()
         {
             string bob = Account("bobby");
             string amy = Account("amyamy");
@@ -162,7 +162,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J22_the_system_conversation_takes_no_reply()
+        public void The_system_conversation_takes_no_reply()
         {
             string cafe = Feeds();
             for (int i = 0; i < 3; i++) Call("do=checkIn&sessID=" + sess["amyamy"] + "&poiID=" + cafe + "&content=hi");
@@ -176,7 +176,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J23_comments_and_comments_to_me_come_a_page_of_twenty_at_a_time()
+        public void Comments_and_comments_to_me_come_a_page_of_twenty_at_a_time()
         {
             Feeds();
             string feed = (string)((Dictionary<string, object>)((List<object>)Call("do=getAttenFeedList&sessID=" + sess["bobby"] + "&startID=0&pageSize=20")["feeds"])[0])["feedID"];

@@ -43,7 +43,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J18_my_pages_list_check_ins_territories_stamp_groups_following_and_no_fans()
+        public void My_pages_list_check_ins_territories_stamp_groups_following_and_no_fans()
         {
             Account("Bob");
             string ann = Account("Ann");
@@ -77,7 +77,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J18_a_fan_followed_back_shows_as_mutual_in_fans_and_following()
+        public void A_fan_followed_back_shows_as_mutual_in_fans_and_following()
         {
             string bob = Account("Bob");
             Account("Ann");
@@ -95,7 +95,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J18_lists_page_by_page_index_until_the_server_has_no_more()
+        public void Lists_page_by_page_index_until_the_server_has_no_more()
         {
             string bob = Account("Bob");
             for (int i = 1; i <= 21; i++)
@@ -116,7 +116,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J20_J19_a_users_card_from_a_place_follows_them_and_opens_their_pages()
+        public void A_users_card_from_a_place_follows_them_and_opens_their_pages()
         {
             Account("Bob");
             Account("Ann");
@@ -166,7 +166,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J19_another_users_empty_lists_say_so_and_their_following_can_be_followed()
+        public void Another_users_empty_lists_say_so_and_their_following_can_be_followed()
         {
             string bob = Account("Bob");
             Account("Ann");
@@ -194,7 +194,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J21_a_private_message_from_a_users_card()
+        public void A_private_message_from_a_users_card()
         {
             string bob = Account("Bob");
             string ann = Account("Ann");

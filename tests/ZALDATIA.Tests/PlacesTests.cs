@@ -86,7 +86,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J11_searches_places_and_opens_one_from_the_results()
+        public void Searches_places_and_opens_one_from_the_results()
         {
             LaoWangsPlace();
             SignUp();
@@ -105,7 +105,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J12_adds_a_place_and_opens_its_page()
+        public void Adds_a_place_and_opens_its_page()
         {
             SignUp();
             Search("老王面馆");
@@ -171,7 +171,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J13_place_page_shows_the_place_its_lord_and_its_feed_twenty_at_a_time()
+        public void Place_page_shows_the_place_its_lord_and_its_feed_twenty_at_a_time()
         {
             string poi = LaoWangsPlace();
             for (int i = 1; i <= 25; i++) Call("do=createRecord&sessID=" + lao + "&poiID=" + poi + "&content=记录" + i.ToString("00"));
@@ -192,7 +192,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J14_checks_in_and_sees_the_success_window()
+        public void Checks_in_and_sees_the_success_window()
         {
             LaoWangsPlace();
             SignUp();
@@ -235,7 +235,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J15_writes_a_record_and_the_place_page_says_it_once()
+        public void Writes_a_record_and_the_place_page_says_it_once()
         {
             LaoWangsPlace();
             SignUp();
@@ -257,7 +257,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J16_uploads_a_photo_with_a_description()
+        public void Uploads_a_photo_with_a_description()
         {
             string poi = LaoWangsPlace();
             SignUp();
@@ -296,7 +296,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J17_map_shows_the_place_and_calls_its_phone_number()
+        public void Map_shows_the_place_and_calls_its_phone_number()
         {
             LaoWangsPlace();
             LaoWangsPlace("", "小李烧烤");

@@ -19,7 +19,7 @@ namespace ZALDATIA.Tests
         static Dictionary<string, object> User() { return (Dictionary<string, object>)Utils.session("User"); }
 
         [Fact]
-        public void J24_the_moved_and_zoomed_frame_becomes_my_picture()
+        public void The_moved_and_zoomed_frame_becomes_my_picture()
         {
             // 400x400: red left of x = 200, blue right of it
             string file = Path.GetTempFileName();
@@ -58,7 +58,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J25_the_location_switch_is_remembered_and_the_nearby_tab_follows_it()
+        public void The_location_switch_is_remembered_and_the_nearby_tab_follows_it()
         {
             Phone.Gps(31.2, 121.5);
             SignUp();
@@ -76,7 +76,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J26_feedback_is_sent_and_settings_says_so()
+        public void Feedback_is_sent_and_settings_says_so()
         {
             SignUp();
             Settings();
@@ -91,7 +91,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J27_help_and_privacy_show_their_text()
+        public void Help_and_privacy_show_their_text()
         {
             SignUp();
             Settings();
@@ -103,7 +103,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J28_binds_a_sync_site_and_keeps_it_with_the_user()
+        public void Binds_a_sync_site_and_keeps_it_with_the_user()
         {
             SignUp();
             Settings();
@@ -119,7 +119,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J29_a_crash_is_logged_and_the_log_page_shows_and_clears_it_with_its_password()
+        public void A_crash_is_logged_and_the_log_page_shows_and_clears_it_with_its_password()
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "not a picture");
@@ -148,7 +148,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J30_coming_back_brings_the_page_its_tab_and_what_was_typed()
+        public void Coming_back_brings_the_page_its_tab_and_what_was_typed()
         {
             SignUp();
             Phone.Pivot(2);

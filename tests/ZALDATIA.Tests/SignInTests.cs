@@ -45,10 +45,10 @@ namespace ZALDATIA.Tests
         }
 
         // signs in on the page, an unknown name is activated here (104) with a nickname
-        void SignIn(string name, string pwd, string button = "btnLogin")
+        void SignIn(string nameBox, string pwdBox, string button = "btnLogin")
         {
-            Phone.Type(name, id + "@x.com");
-            Phone.Type(pwd, "secret");
+            Phone.Type(nameBox, id + "@x.com");
+            Phone.Type(pwdBox, "secret");
             Phone.Tap(button);
             WaitFor(typeof(ZALDATIA.Pages.LoginAndRegister.ActiveAccount));
             Phone.Type("txtNickName", "nick" + id);
@@ -57,7 +57,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J1_a_remembered_user_goes_straight_to_the_main_page()
+        public void A_remembered_user_goes_straight_to_the_main_page()
         {
             Register();
             Restart();
@@ -65,7 +65,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J2_signs_in_with_an_email_account()
+        public void Signs_in_with_an_email_account()
         {
             Launch();
             Phone.Type("txtLoginPwd", "abc");
@@ -90,13 +90,13 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J3_registers_a_new_account()
+        public void Registers_a_new_account()
         {
             Register();
         }
 
         [Fact]
-        public void J4_signs_in_with_a_Sina_account_and_logs_out_to_its_page()
+        public void Signs_in_with_a_Sina_account_and_logs_out_to_its_page()
         {
             Launch();
             Phone.Tap("新浪微博登录");
@@ -110,7 +110,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J5_signs_in_with_an_SDO_account_and_logs_out_to_the_login_page()
+        public void Signs_in_with_an_SDO_account_and_logs_out_to_the_login_page()
         {
             Launch();
             Phone.Tap("盛大通行证登录");
@@ -123,7 +123,7 @@ namespace ZALDATIA.Tests
         }
 
         [Fact]
-        public void J6_logs_out_and_the_next_start_stays_on_the_login_page()
+        public void Logs_out_and_the_next_start_stays_on_the_login_page()
         {
             Register();
             Phone.Menu(0);

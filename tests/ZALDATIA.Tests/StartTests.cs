@@ -5,7 +5,7 @@ namespace ZALDATIA.Tests
     public class StartTests : AppTest
     {
         [Fact]
-        public void J1_starts_on_the_login_page_and_back_closes_the_app()
+        public void Starts_on_the_login_page_and_back_closes_the_app()
         {
             Launch();
             WaitFor(typeof(ZALDATIA.Pages.Index));
