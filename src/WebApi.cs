@@ -135,7 +135,7 @@ namespace ZALDATIA
             check_require_field(action, param, new string[]{"poiID","content",});
             auto_set_field(action, param, new string[]{"ct","v","sessID","autoID",});
 
-            byte[] prefix = Utils.get_bytes("-----------------------------7db1b117506d8\nContent-Disposition: form-data; name=\"image\"; filename=\"照片.jpg\"\nContent-Type: application/octet-stream\n\n");;
+            byte[] prefix = Utils.get_bytes("-----------------------------7db1b117506d8\nContent-Disposition: form-data; name=\"image\"; filename=\"照片.jpg\"\nContent-Type: application/octet-stream\n\n");
             byte[] postfix = Utils.get_bytes("\n-----------------------------7db1b117506d8--\n\n");
             byte[] post_buffer = new byte[prefix.Length + buffer.Length + postfix.Length];
             prefix.CopyTo(post_buffer, 0);
@@ -149,7 +149,7 @@ namespace ZALDATIA
             check_require_field(action, param, new string[]{});
             auto_set_field(action, param, new string[]{"ct","v","sessID","autoID",});
 
-            byte[] prefix = Utils.get_bytes("-----------------------------7db1b117506d8\nContent-Disposition: form-data; name=\"iconData\"; filename=\"照片.jpg\"\nContent-Type: application/octet-stream\n\n");;
+            byte[] prefix = Utils.get_bytes("-----------------------------7db1b117506d8\nContent-Disposition: form-data; name=\"iconData\"; filename=\"照片.jpg\"\nContent-Type: application/octet-stream\n\n");
             byte[] postfix = Utils.get_bytes("\n-----------------------------7db1b117506d8--\n\n");
             byte[] post_buffer = new byte[prefix.Length + buffer.Length + postfix.Length];
             prefix.CopyTo(post_buffer, 0);
@@ -409,7 +409,7 @@ namespace ZALDATIA
 		{
 			param["rand"] = new Random().NextDouble().ToString();  //防止被缓存
 
-			string url = "http://" + (string)SystemConfig.getData()["service_url"] + "/?" + Utils.build_query_string(param);
+			string url = "http://" + SystemConfig.getData()["service_url"] + "/?" + Utils.build_query_string(param);
 			EmbedDelegateProxy proxy = new EmbedDelegateProxy(handler, Utils.get_page_counter());
 
 			Utils.do_http_request(url, content_type, post_data, timeout,

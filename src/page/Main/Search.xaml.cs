@@ -142,7 +142,7 @@ namespace ZALDATIA.Pages.Main.Place
             CloseProgressBar();
 
             // A response of "1" means a timeout; retrying on OK reruns the same search, and Cancel
-            // falls through to no handling.
+            // falls through to CheckLoadedData, which shows the time-out message.
             string response = param["response"] as string;
             // 网络连接超时
             if (response == "1" && MessageBox.Show("连接超时，是否重试？", "确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
